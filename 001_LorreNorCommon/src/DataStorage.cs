@@ -1,0 +1,141 @@
+using System;
+
+namespace LorreNor.Common
+{
+    public static class DataStorage
+    {
+		static string _activationDirectory;
+		public static string ActivationDirectory
+		{
+			get
+			{
+				if (_activationDirectory != null)
+					return _activationDirectory;
+
+                string appData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                string directoryToUse = appData + @"/LorreNor/activation";
+                if (!System.IO.Directory.Exists(directoryToUse))
+                    System.IO.Directory.CreateDirectory(directoryToUse);
+
+                return directoryToUse;
+			}
+			set
+			{
+				_activationDirectory = value;
+			}
+		}
+
+        static string _userThemesDirectory;
+		public static string UserThemesDirectory 
+		{
+            get
+            {
+                if (_userThemesDirectory != null)
+                    return _userThemesDirectory;
+
+                string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                string directoryToUse = appData + @"/LorreNor/Themes";
+                if (!System.IO.Directory.Exists(directoryToUse))
+                    System.IO.Directory.CreateDirectory(directoryToUse);
+
+                return directoryToUse;
+            }
+            set
+            {
+                _userThemesDirectory = value;
+            }
+        }
+
+        static string _userErrorLogDirectory;
+        public static string UserErrorLogDirectory
+        {
+            get
+            {
+                if (_userErrorLogDirectory != null)
+                    return _userErrorLogDirectory;
+
+                string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                string directoryToUse = appData + @"/LorreNor/Errors";
+                if (!System.IO.Directory.Exists(directoryToUse))
+                    System.IO.Directory.CreateDirectory(directoryToUse);
+
+                return directoryToUse;
+            }
+            set
+            {
+                _userErrorLogDirectory = value;
+            }
+        }
+
+        static string _globalThemesDirectory;
+        public static string GlobalThemesDirectory
+        {
+            get
+            {
+                if (_globalThemesDirectory != null)
+                    return _globalThemesDirectory;
+
+                string appData = AppDomain.CurrentDomain.BaseDirectory;
+                string directoryToUse = appData + @"/Themes";
+                if (!System.IO.Directory.Exists(directoryToUse))
+                    System.IO.Directory.CreateDirectory(directoryToUse);
+
+                return directoryToUse;
+            }
+            set
+            {
+                _globalThemesDirectory = value;
+            }
+        }
+
+        static string _globalShapesDirectory;
+        public static string GlobalShapesDirectory
+        {
+            get
+            {
+                if (_globalShapesDirectory != null)
+                    return _globalShapesDirectory;
+
+                string appData = AppDomain.CurrentDomain.BaseDirectory;
+                string directoryToUse = appData + @"/Shapes";
+                if (!System.IO.Directory.Exists(directoryToUse))
+                    System.IO.Directory.CreateDirectory(directoryToUse);
+
+                return directoryToUse;
+            }
+            set
+            {
+                _globalShapesDirectory = value;
+            }
+        }
+
+        public static string BaseDirectory
+        {
+            get
+            {
+                return AppDomain.CurrentDomain.BaseDirectory;
+            }
+        }
+
+        static string _spellingDictionaryFile;
+        public static string SpellingDictionaryFile
+        {
+            get
+            {
+                if (_spellingDictionaryFile != null)
+                    return _spellingDictionaryFile;
+
+                string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                string fileToUse = appData + @"/LorreNor/custom_dictionary.lex";
+                if (!System.IO.File.Exists(fileToUse))
+                    System.IO.File.Create(fileToUse).Close();
+
+                return fileToUse;
+            }
+            set
+            {
+                _spellingDictionaryFile = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace LorreNor.Document {
+    /// <summary>
+    /// Line patterns for bubble borders.
+    /// </summary>
+    public enum BorderStyle {
+        Solid,
+        Dashed,
+        Dotted,
+        Fuzzy
+    }
+}

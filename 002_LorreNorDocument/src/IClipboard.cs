@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+
+namespace LorreNor.Document
+{
+    /// <summary>
+    /// This class describes a system clipboard
+    /// </summary>
+    interface IClipboard
+    {
+        bool CanPaste();
+        void Copy(IEnumerable<ISelectable> selection);
+        ISet<ISelectable> Paste(DocumentController documentController);
+    }
+
+    /// <summary>
+    /// A clipboard that does nothing: it can never paste, Copy discards the selection, and Paste
+    /// returns an empty set.
+    /// </summary>
+    class DefaultClipboard : IClipboard
+    {
+        public bool CanPaste()
+        {
+            return false;
+        }
+
+        public void Copy(IEnumerable<ISelectable> selection)
+        {
+
+        }
+
+        public ISet<ISelectable> Paste(DocumentController documentController)
+        {
+            return new HashSet<ISelectable>();
+        }
+    }
+}
