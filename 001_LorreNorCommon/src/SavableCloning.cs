@@ -5,7 +5,7 @@ namespace LorreNor.Common
 {
     public static class SavableCloning
     {
-        public static T CreateClone<T>(T item) where T : ISavable
+        public static T CreateClone<T>(this T item) where T : ISavable
         {
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
