@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -97,6 +98,10 @@ namespace LorreNor.Shapes
                         paint.Color = SkiaSharp.SKColors.Black;
                         paint.TextSize = 18;
                         paint.IsAntialias = true;
+
+                        // The editor lays its sample text out inside the fitted path on every draw.
+                        canvas.DrawPath(_currentShape.Path, fill);
+                        editor.DrawText(canvas, _currentShape.Path);
                     }
                     // The surface is disposed before the bits are unlocked, and DrawImage runs
                     // only after unlocking.
@@ -233,21 +238,21 @@ namespace LorreNor.Shapes
                 float y = previewPanel.Height / 21;
                 foreach (var p in _polygonPoints)
                 {
-                    // The result is a percentage of the inner area. On a 478 panel with a cell of
-                    // 22, a click at 239 gives (239 - 22) / 434 * 100 = 50.0.
-                    var xx = (p.X - x)/((previewPanel.Width - 2*x))*100;
-                    var yy = (p.Y - y)/((previewPanel.Height - 2*y))*100;
+                    // The point is scaled from the inner area to the 512 box that Shape assumes. On
+                    // a 478 panel with a cell of 22, a click at 239 gives (239 - 22) / 434 * 512 = 256.0.
+                    var xx = (p.X - x)/((previewPanel.Width - 2*x))*512;
+                    var yy = (p.Y - y)/((previewPanel.Height - 2*y))*512;
 
-                    // Clicks in the margin clamp to 0 or 100.
-                    xx = Math.Max(Math.Min(xx, 100), 0);
-                    yy = Math.Max(Math.Min(yy, 100), 0);
+                    // Clicks in the margin clamp to 0 or 512.
+                    xx = Math.Max(Math.Min(xx, 512), 0);
+                    yy = Math.Max(Math.Min(yy, 512), 0);
 
-                    polygon = polygon + xx.ToString("0.0") + " " + yy.ToString("0.0") + " ";
+                    polygon = polygon + (polygon.Length == 0 ? "M " : "L ") + xx.ToString("0.0", CultureInfo.InvariantCulture) + " " + yy.ToString("0.0", CultureInfo.InvariantCulture) + " ";
                 }
 
-                // The result has the form POLYGON x y x y ..., with each coordinate as a
-                // percentage to one decimal.
-                shapeData.Text += "POLYGON " + polygon.Trim();
+                // The result is SVG path data, M x y L x y ... Z, with each coordinate to one
+                // decimal, appended to the path line that Shape parses.
+                shapeData.Text = shapeData.Text.TrimEnd() + " " + polygon + "Z";
 
                 previewPanel.Invalidate();
             }
