@@ -5,7 +5,6 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Windows.Forms;
-using Path = LorreNor.Shapes.Path;
 
 namespace LorreNor.Document
 {
@@ -73,7 +72,7 @@ namespace LorreNor.Document
                     TextSize = 18,
                     IsAntialias = true
                 });
-            Text.TextAlignment = TextAlignment.Center;
+            Text.TextAlignment = TextAlignment.CENTER;
 
             // Position (50, 50), size 200 x 200, angle 0.
             Shape.SetBounds(50, 50, 200, 200, 0);
@@ -319,7 +318,7 @@ namespace LorreNor.Document
             Console.WriteLine(_id.GetHashCode());
         }
         /// <inheritdoc/>
-        public void SaveObject(BinaryWriter writer, int? version)
+        public void SaveObject(BinaryWriter writer, int? version = null)
         {
             // Write the guid as a byte array
             writer.Write(ID.ToByteArray());

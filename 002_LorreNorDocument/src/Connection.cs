@@ -4,7 +4,6 @@ using LorreNor.Shapes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Path = LorreNor.Shapes.Path;
 using System.IO;
 
 namespace LorreNor.Document
@@ -199,7 +198,7 @@ namespace LorreNor.Document
         /// <summary>
         /// Writes the Guid of two bubbles that the connection connects, as well as the type of line the connection is.
         /// </summary>
-        public void SaveObject(System.IO.BinaryWriter writer, int? version)
+        public void SaveObject(System.IO.BinaryWriter writer, int? version = null)
         {
             // Bubble GUIDs
             writer.Write(Bubble1.ID.ToByteArray());

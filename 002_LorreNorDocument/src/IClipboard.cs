@@ -3,9 +3,9 @@ using System.Collections.Generic;
 namespace LorreNor.Document
 {
     /// <summary>
-    /// This class describes a system clipboard
+    /// Holds copied selectables and rebuilds them through the given controller when pasting.
     /// </summary>
-    interface IClipboard
+    public interface IClipboard
     {
         bool CanPaste();
         void Copy(IEnumerable<ISelectable> selection);
