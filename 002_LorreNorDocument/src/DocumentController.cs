@@ -446,7 +446,7 @@ namespace LorreNor.Document
             if (this.CanPaste())
             {
                 List<IAction> pasteActions = new List<IAction>();
-                List<ISelectable> selectables = this.Clipboard.Paste(this);
+                ISet<ISelectable> selectables = this.Clipboard.Paste(this);
 
                 //*** We need to translate the bubbles involved, so they don't
                 //*** land exactly on (possibly multiple) instances of what they were copied from.
@@ -766,6 +766,18 @@ namespace LorreNor.Document
             {
                 IAction action = new SetConnectionTextAction(GetSelected().First() as Connection, text);
                 _actionManager.RunAction(action);
+                FireDocumentChange();
+            }
+        }
+
+        /// <summary>
+        /// Not recorded as an action: the paint is set on the one selected connection.
+        /// </summary>
+        public void SetConnectionTextPaint(SKPaintSavable paint)
+        {
+            if (IsSingleConnectionSelected())
+            {
+                (GetSelected().First() as Connection).TextPaint = paint;
                 FireDocumentChange();
             }
         }

@@ -93,7 +93,6 @@ namespace LorreNor.Document
                 }
                 else if (e.Version < saver.Version || e.Version > 1000) // This is V3 or back
                 {
-                    // If the swapped value is not 1, neither complete nor error is called.
                     if (SwapEndianness(e.Version) == 1)
                     {
                         JalbeTraSaveFormat_3 saver3 = new JalbeTraSaveFormat_3(file);
@@ -111,6 +110,10 @@ namespace LorreNor.Document
                             }
                         };
                         saver3.OpenAsync();
+                    }
+                    else
+                    {
+                        error(e.Error);
                     }
                 }
                 else
