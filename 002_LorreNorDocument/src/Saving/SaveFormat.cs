@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using SkiaSharp;
 
 namespace LorreNor.Document.Saving
 {
@@ -24,6 +25,21 @@ namespace LorreNor.Document.Saving
         }
 
         public abstract void SaveSync();
+
+        /// <summary>
+        /// Draws the document without its guides, moved so that its bounds start at the canvas's
+        /// origin.
+        /// </summary>
+        protected void DrawDocument(SKCanvas canvas, SKRect bounds)
+        {
+            canvas.Translate(-bounds.Left, -bounds.Top);
+            DocumentGuide old = _document.Guides;
+            // Guides are swapped for a disabled guide during drawing and then restored, so the
+            // export has no guide rectangle.
+            _document.Guides = new DocumentGuide();
+            _document.Draw(canvas);
+            _document.Guides = old;
+        }
 
         /// <summary>
         /// The returned task holds any exception SaveSync throws; SaveComplete is then not raised.
