@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Web.Script.Serialization;
 
 namespace LorreNor.Common
 {
@@ -114,6 +116,40 @@ namespace LorreNor.Common
             get
             {
                 return AppDomain.CurrentDomain.BaseDirectory;
+            }
+        }
+
+        static string _dropboxDirectory;
+        /// <summary>
+        /// The folder of the Dropbox desktop client, as its info.json names it (personal, path),
+        /// or null where there is no Dropbox.
+        /// </summary>
+        public static string DropboxDirectory
+        {
+            get
+            {
+                if (_dropboxDirectory != null)
+                    return _dropboxDirectory;
+
+                string[] infoFiles =
+                {
+                    Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"/Dropbox/info.json",
+                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"/Dropbox/info.json",
+                    Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + @"/.dropbox/info.json"
+                };
+                foreach (string infoFile in infoFiles)
+                {
+                    if (!System.IO.File.Exists(infoFile))
+                        continue;
+                    var info = new JavaScriptSerializer().Deserialize<Dictionary<string, Dictionary<string, object>>>(System.IO.File.ReadAllText(infoFile));
+                    if (info.TryGetValue("personal", out var personal) && personal.TryGetValue("path", out var path))
+                        return path as string;
+                }
+                return null;
+            }
+            set
+            {
+                _dropboxDirectory = value;
             }
         }
 

@@ -505,17 +505,25 @@ namespace LorreNor.Document
             FireDocumentChange();
         }
 
+        /// <summary>
+        /// The file is taken once the save completes, since a format such as Dropbox's learns its
+        /// file name while saving.
+        /// </summary>
         public void SaveAs(JalbeTraSaveFormat saveFormat)
         {
             this._saveFormat = saveFormat;
-            this._saveFormat.SaveAsync();
             this._lastSave = Environment.TickCount;
-            this._file = saveFormat._file;
-            this._document.Name = System.IO.Path.GetFileNameWithoutExtension(_file);
             _saveFormat.SaveComplete += (sender, e) =>
             {
+                // A save cancelled before a file was chosen leaves the name as it was.
+                if (saveFormat._file != null)
+                {
+                    this._file = saveFormat._file;
+                    this._document.Name = System.IO.Path.GetFileNameWithoutExtension(_file);
+                }
                 FireDocumentChange();
             };
+            this._saveFormat.SaveAsync();
 
             FireDocumentChange();
         }
