@@ -125,6 +125,11 @@ namespace LorreNor.Desktop {
       drawingContext.DrawImage(_bitmap, new Rect(0, 0, ActualWidth, ActualHeight));
     }
 
+    private void OnDocumentChange(object sender, EventArgs e) {
+      // Changes may be raised off the UI thread, for example when a save completes.
+      Dispatcher.BeginInvoke(new Action(InvalidateVisual));
+    }
+
     private void OnCanvasResize(object sender, SizeChangedEventArgs e) {
       CreateCanvasBitmap();
       InvalidateVisual();
@@ -524,6 +529,8 @@ namespace LorreNor.Desktop {
       if (e.NewValue != null) {
         Color color = e.NewValue.Value;
         var newValue = new SKColor(color.R, color.G, color.B);
+        // Live preview while the picker is open; the close handler records the one step.
+        DocumentController?.SetConnectionColor(newValue, true);
       }
     }
 

@@ -19,7 +19,8 @@ namespace LorreNor.Desktop
         public MOTD()
         {
             InitializeComponent();
-
+            // The page of the message whose number GetLastestMOTD reads, on the same server.
+            webBrowser.Navigate("http://updates.example/app5/motd/windows.html");
         }
         private void OnWebBrowserLoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
         {

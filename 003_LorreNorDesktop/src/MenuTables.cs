@@ -54,24 +54,24 @@ namespace LorreNor.Desktop
 
                     var color = SKColors.DarkGray;
                     var stackPanel = new WrapPanel();
-                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(FillStyleTable.GetIcon(FillStyle.None, color, 25, 16)) });
-                    _bubbleFillStyles.Add(new ComboBoxItem() { Content = stackPanel }, FillStyle.None);
-                    
-                    stackPanel = new WrapPanel();
                     stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(FillStyleTable.GetIcon(FillStyle.Solid, color, 25, 16)) });
                     _bubbleFillStyles.Add(new ComboBoxItem() { Content = stackPanel }, FillStyle.Solid);
+                    
+                    stackPanel = new WrapPanel();
+                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(FillStyleTable.GetIcon(FillStyle.RadialGradientLight, color, 25, 16)) });
+                    _bubbleFillStyles.Add(new ComboBoxItem() { Content = stackPanel }, FillStyle.RadialGradientLight);
 
                     stackPanel = new WrapPanel();
-                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(FillStyleTable.GetIcon(FillStyle.RightDiagonal, color, 25, 16)) });
-                    _bubbleFillStyles.Add(new ComboBoxItem() { Content = stackPanel }, FillStyle.RightDiagonal);
+                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(FillStyleTable.GetIcon(FillStyle.RadialGradientDark, color, 25, 16)) });
+                    _bubbleFillStyles.Add(new ComboBoxItem() { Content = stackPanel }, FillStyle.RadialGradientDark);
 
                     stackPanel = new WrapPanel();
-                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(FillStyleTable.GetIcon(FillStyle.Vertical, color, 25, 16)) });
-                    _bubbleFillStyles.Add(new ComboBoxItem() { Content = stackPanel }, FillStyle.Vertical);
+                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(FillStyleTable.GetIcon(FillStyle.LinearGradientLight, color, 25, 16)) });
+                    _bubbleFillStyles.Add(new ComboBoxItem() { Content = stackPanel }, FillStyle.LinearGradientLight);
 
                     stackPanel = new WrapPanel();
-                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(FillStyleTable.GetIcon(FillStyle.Horizontal, color, 25, 16)) });
-                    _bubbleFillStyles.Add(new ComboBoxItem() { Content = stackPanel }, FillStyle.Horizontal);
+                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(FillStyleTable.GetIcon(FillStyle.LinearGradientDark, color, 25, 16)) });
+                    _bubbleFillStyles.Add(new ComboBoxItem() { Content = stackPanel }, FillStyle.LinearGradientDark);
                 }
                 return _bubbleFillStyles;
             }
@@ -87,20 +87,20 @@ namespace LorreNor.Desktop
                     _bubbleBorderStyles = new Dictionary<ComboBoxItem, BorderStyle>();
 
                     var stackPanel = new WrapPanel();
-                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(BorderStyleTable.GetIcon(BorderStyle.None, 3, 60, 16)) });
-                    _bubbleBorderStyles.Add(new ComboBoxItem() { Content = stackPanel }, BorderStyle.None);
-
-                    stackPanel = new WrapPanel();
                     stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(BorderStyleTable.GetIcon(BorderStyle.Solid, 3, 60, 16)) });
                     _bubbleBorderStyles.Add(new ComboBoxItem() { Content = stackPanel }, BorderStyle.Solid);
 
                     stackPanel = new WrapPanel();
-                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(BorderStyleTable.GetIcon(BorderStyle.Dash, 3, 60, 16)) });
-                    _bubbleBorderStyles.Add(new ComboBoxItem() { Content = stackPanel }, BorderStyle.Dash);
+                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(BorderStyleTable.GetIcon(BorderStyle.Dashed, 3, 60, 16)) });
+                    _bubbleBorderStyles.Add(new ComboBoxItem() { Content = stackPanel }, BorderStyle.Dashed);
 
                     stackPanel = new WrapPanel();
-                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(BorderStyleTable.GetIcon(BorderStyle.Dot, 3, 60, 16)) });
-                    _bubbleBorderStyles.Add(new ComboBoxItem() { Content = stackPanel }, BorderStyle.Dot);
+                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(BorderStyleTable.GetIcon(BorderStyle.Dotted, 3, 60, 16)) });
+                    _bubbleBorderStyles.Add(new ComboBoxItem() { Content = stackPanel }, BorderStyle.Dotted);
+
+                    stackPanel = new WrapPanel();
+                    stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(BorderStyleTable.GetIcon(BorderStyle.Fuzzy, 3, 60, 16)) });
+                    _bubbleBorderStyles.Add(new ComboBoxItem() { Content = stackPanel }, BorderStyle.Fuzzy);
                 }
                 return _bubbleBorderStyles;
             }
@@ -122,7 +122,7 @@ namespace LorreNor.Desktop
                     {
                         var stackPanel = new WrapPanel();
                         stackPanel.Children.Add(new TextBlock() { Text = size.ToString(), Width = 20, Height = 16, FontSize = 12 });
-                        stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(BorderStyleTable.GetIcon(BorderStyle.None, size, 60, 16)) });
+                        stackPanel.Children.Add(new Image() { Source = ImageConverter.FromSKBitmap(BorderStyleTable.GetIcon(BorderStyle.Solid, size, 60, 16)) });
                         _bubbleBorderThickness.Add(new ComboBoxItem() { Content = stackPanel }, size);
                     }
                 }
