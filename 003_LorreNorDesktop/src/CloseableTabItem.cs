@@ -1,6 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 
+// The CloseableTabItem style is in Themes/Generic.xaml of this assembly.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+
 namespace LorreNor.Desktop
 {
   public class CloseableTabItem : TabItem
