@@ -201,6 +201,43 @@ namespace LorreNor.Tests
         }
 
         [Fact]
+        public void UndoHistory_KeepsTheNewestTwentySteps()
+        {
+            var controller = NewController();
+            for (int i = 0; i < 25; i++)
+                controller.AddBubble();
+            while (controller.CanUndo())
+                controller.Undo();
+            Assert.Equal(6, controller.GetDocument().Bubbles.Count);
+        }
+
+        [Fact]
+        public void ColourPickers_PreviewSilentlyThenRecordOneStep()
+        {
+            var controller = NewController();
+            var connection = controller.AddConnection(FirstBubble(controller), controller.AddBubble());
+            SelectOnly(controller, connection);
+
+            // As the canvas does: previews while the picker is open, then on close the old colour
+            // silently and the new one as a step.
+            controller.SetConnectionColor(SKColors.Red, true);
+            controller.SetConnectionColor(SKColors.Blue, true);
+            controller.SetConnectionColor(SKColors.Black, true);
+            controller.SetConnectionColor(SKColors.Blue, false);
+            controller.SetBackgroundColor(SKColors.Gray, true);
+            controller.SetBackgroundColor(SKColors.White, true);
+            controller.SetBackgroundColor(SKColors.Gray, false);
+            Assert.Equal((SKColors.Blue, SKColors.Gray), (connection.LineColor, controller.GetDocument().Fill.Color));
+
+            controller.Undo();
+            Assert.Equal(SKColors.White, controller.GetDocument().Fill.Color);
+            controller.Undo();
+            Assert.Equal(SKColors.Black, connection.LineColor);
+            controller.Undo();
+            Assert.Empty(controller.GetDocument().Connections);
+        }
+
+        [Fact]
         public void Themes_CreatedFromADocument_SavedLoadedAndApplied()
         {
             var source = NewController();
