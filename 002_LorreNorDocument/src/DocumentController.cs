@@ -50,6 +50,7 @@ namespace LorreNor.Document
                 // Only the encrypted format counts as password protected. Later SaveAs(string, …)
                 // calls pick the format from this flag.
                 _isPasswordProtected = _saveFormat is JalbeTraEncryptedSaveFormat_5;
+                _password = (_saveFormat as JalbeTraEncryptedSaveFormat_5)?.Password;
                 _document.Name = System.IO.Path.GetFileNameWithoutExtension(_file);
                 _lastSave = Environment.TickCount;
             }

@@ -385,7 +385,15 @@ namespace LorreNor.Tests
             Assert.Null(error);
             AssertSameMap(controller.GetDocument(), document);
             Assert.IsType<JalbeTraEncryptedSaveFormat_5>(saver);
-            Assert.True(new DocumentController(document, saver).IsPasswordProtected());
+            var reopened = new DocumentController(document, saver);
+            Assert.True(reopened.IsPasswordProtected());
+
+            // Save As keeps the protection and the password of the file it was opened from.
+            string copy = Path.Combine(Path.GetDirectoryName(file), "copy.opm");
+            done.Reset();
+            reopened.SaveAs(copy, (s, e) => done.Set());
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Null(Open(copy, CommonTests.Secure("open sesame")).error);
 
             var wrong = Open(file, CommonTests.Secure("open sesamE"));
             Assert.Null(wrong.document);

@@ -31,6 +31,8 @@ namespace LorreNor.Document.Saving
             _password = password;
         }
 
+        internal SecureString Password => _password;
+
         protected override bool IsEncrypted => true;
 
         protected override void WriteDocument(BinaryWriter writer)
