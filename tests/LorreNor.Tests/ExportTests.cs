@@ -141,7 +141,8 @@ namespace LorreNor.Tests
             });
             WaitForSave(saver, () => controller.SaveAs(saver));
             Assert.Equal(new List<string> { "older.opm" }, offered);
-            Assert.Equal("plans", controller.GetDocument().Name);
+            // The controller takes the name in its own SaveComplete handler, which runs after the test's.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => controller.GetDocument().Name == "plans", 5000));
 
             var opener = new DropboxSaveFormat();
             Assert.Equal(new List<string> { "older.opm", "plans.opm" }, opener.GetDropboxFileList().Result);
