@@ -66,7 +66,6 @@ namespace LorreNor.Document.AutoLayout
             public List<Node> Children = new List<Node>();
 
             public float Width => Bubble.GetBounds().Width;
-            public float Height => Bubble.GetBounds().Height;
         }
 
         /// <summary>
