@@ -39,7 +39,7 @@ namespace LorreNor.Tests
         }
 
         [Fact]
-        public void RecordedTrial_OlderThanThirtyDaysIsOver_AndOneInTheFutureEndsNow()
+        public void RecordedTrial_OlderThanThirtyDaysIsOver_AndOneInTheFutureOrUnreadableEndsNow()
         {
             Activator.StartTrial();
             string trialFile = Assert.Single(Directory.GetFiles(_directory));
@@ -52,6 +52,13 @@ namespace LorreNor.Tests
 
             File.WriteAllText(trialFile, DateTime.UtcNow.AddDays(300).ToString("o"));
             Assert.False(Activator.VerifyActivation().Result.IsWithinTrialPeriod());
+
+            File.WriteAllText(trialFile, "not a date");
+            foreach (var unreadable in new[] { Activator.VerifyActivation().Result, Activator.StartTrial() })
+            {
+                Assert.Equal(ActivationStatus.TRIAL, unreadable.Status);
+                Assert.False(unreadable.IsWithinTrialPeriod());
+            }
         }
 
         [Fact]
@@ -67,6 +74,18 @@ namespace LorreNor.Tests
             Assert.Empty(Directory.GetFiles(_directory));
             Assert.Equal(ActivationStatus.Undefined, Activator.VerifyActivation().Result.Status);
             Assert.Equal(ActivationStatus.TRIAL, Activator.StartTrial().Status);
+        }
+
+        [Fact]
+        public void StartTrial_AfterAHandWrittenKeyIsRefusedReportsNoActivation()
+        {
+            File.WriteAllText(Path.Combine(_directory, "licence.key"), "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY");
+            using (var server = new LicenceServerStandIn())
+            {
+                Activator.LICENCE_SERVER = server.Address;
+                Assert.Equal(ActivationStatus.InvalidKey, Activator.VerifyActivation().Result.Status);
+                Assert.Equal(ActivationStatus.TRIAL, Activator.StartTrial().Status);
+            }
         }
 
         [Fact]

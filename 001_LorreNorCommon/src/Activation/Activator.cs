@@ -28,13 +28,11 @@ namespace LorreNor.Activation
         private static string KeyFile => Path.Combine(DataStorage.ActivationDirectory, KEY_FILE);
 
         /// <summary>
-        /// Starts the trial the first time; later calls report that same trial.
+        /// Starts the trial the first time; later calls report that same trial. A key file is no
+        /// activation here: only the server's acceptance counts.
         /// </summary>
         public static ActivationResult StartTrial()
         {
-            if (File.Exists(KeyFile))
-                return new ActivationResult(ActivationStatus.AlreadyActivated);
-
             if (!File.Exists(TrialFile))
                 File.WriteAllText(TrialFile, DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture));
             return RecordedTrial();
@@ -58,12 +56,14 @@ namespace LorreNor.Activation
         }
 
         /// <summary>
-        /// A recorded start later than now cannot give a longer trial: it ends now.
+        /// A recorded start later than now, or one that cannot be read, cannot give a longer
+        /// trial: it ends now.
         /// </summary>
         private static ActivationResult RecordedTrial()
         {
-            DateTime start = DateTime.Parse(File.ReadAllText(TrialFile).Trim(), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).ToUniversalTime();
-            DateTime end = start > DateTime.UtcNow ? DateTime.UtcNow : start + TRIAL_PERIOD;
+            bool read = DateTime.TryParse(File.ReadAllText(TrialFile).Trim(), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime start);
+            start = start.ToUniversalTime();
+            DateTime end = !read || start > DateTime.UtcNow ? DateTime.UtcNow : start + TRIAL_PERIOD;
             return new ActivationResult(ActivationStatus.TrailStarted, end.ToLocalTime());
         }
 
