@@ -125,8 +125,10 @@ namespace LorreNor.Document
                 float pathLength = pathMeasure.Length;
                 float textWidth = TextPaint.MeasureText(Text);
                 // Centres the caption along the line: a 300 px path with 100 px of text starts the
-                // text at 100. The negative vDist lifts the text two line widths above the line.
-                float hDist = (pathLength - textWidth) / 2;
+                // text at 100. SkiaSharp's DrawTextOnPath applies the horizontal offset twice, so
+                // half of it is given. The negative vDist lifts the text two line widths above the
+                // line.
+                float hDist = (pathLength - textWidth) / 4;
                 float vDist = -LineThickness * 2;
                 // Straight and dashed lines drawn right to left would show upside-down text. The
                 // canvas is turned 180° about the path centre, and the second identical scale

@@ -245,11 +245,12 @@ namespace LorreNor.Document
         /// <summary>
         /// A bubble's connections are deleted before the bubble itself, so no connection is left
         /// pointing at a removed bubble. A connection that is both selected and attached to a
-        /// selected bubble gets two delete actions.
+        /// selected bubble, or that joins two selected bubbles, gets one delete action.
         /// </summary>
         public void DeleteSelection()
         {
             List<IAction> actions = new List<IAction>();
+            HashSet<Connection> deleted = new HashSet<Connection>();
 
             foreach (ISelectable item in GetSelected())
             {
@@ -258,11 +259,12 @@ namespace LorreNor.Document
                 {
                     foreach (Connection connection in _document.GetConnectionsToBubble(item as Bubble))
                     {
-                        actions.Add(GetDeleteConnectionAction(connection));
+                        if (deleted.Add(connection))
+                            actions.Add(GetDeleteConnectionAction(connection));
                     }
                     actions.Add(new DeleteBubbleAction(item as Bubble, _document));
                 }
-                else if (item is Connection)
+                else if (item is Connection && deleted.Add(item as Connection))
                 {
                     actions.Add(GetDeleteConnectionAction(item as Connection));
                 }

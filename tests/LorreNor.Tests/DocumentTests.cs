@@ -52,6 +52,22 @@ namespace LorreNor.Tests
         }
 
         [Fact]
+        public void NewBubble_MovedToTheMouse_OneUndoPutsItBackWhereItWasAdded()
+        {
+            var controller = NewController();
+            // As the canvas's New Bubble does: add, select the new bubble alone, move it.
+            var added = controller.AddBubble();
+            SKPoint addedAt = added.GetBounds().Location;
+            SelectOnly(controller, added);
+            controller.SetBubbleLocation(30, 40);
+            Assert.Equal(new SKPoint(30, 40), added.GetBounds().Location);
+
+            controller.Undo();
+            Assert.Equal(addedAt, added.GetBounds().Location);
+            Assert.Equal(2, controller.GetDocument().Bubbles.Count);
+        }
+
+        [Fact]
         public void Connect_DeleteConnection_AndDeleteSelectionTakesTheBubblesLinks()
         {
             var controller = NewController();
@@ -75,6 +91,27 @@ namespace LorreNor.Tests
             controller.Undo();
             Assert.Contains(first, document.Bubbles);
             Assert.Single(document.Connections);
+        }
+
+        [Fact]
+        public void SelectAllDeleteUndo_GivesBackEachConnectionOnce()
+        {
+            var controller = NewController();
+            var document = controller.GetDocument();
+            var first = FirstBubble(controller);
+            var second = controller.AddBubble();
+            var links = new[] { controller.AddConnection(first, second), controller.AddConnection(second, controller.AddBubble()) };
+            // As the desktop's Select All does.
+            foreach (var item in controller.GetSelectables().ToList())
+                controller.SelectObject(item);
+
+            controller.DeleteSelection();
+            Assert.Empty(document.Bubbles);
+            Assert.Empty(document.Connections);
+            controller.Undo();
+            Assert.Equal(3, document.Bubbles.Count);
+            Assert.Equal(links.Length, document.Connections.Count);
+            Assert.All(links, link => Assert.Contains(link, document.Connections));
         }
 
         [Fact]
@@ -165,6 +202,31 @@ namespace LorreNor.Tests
             controller.SetConnectionStyle(new SmoothConnectionStyle());
             controller.SetConnectionArrow(true);
             Assert.IsType<SmoothConnectionStyle>(connection.ConnectionStyle);
+        }
+
+        [Fact]
+        public void ConnectionLabel_IsDrawnAroundTheMiddleOfTheLine()
+        {
+            var controller = NewController();
+            var first = FirstBubble(controller);
+            var second = controller.AddBubble();
+            SelectOnly(controller, second);
+            controller.SetBubbleLocation(first.GetBounds().Left + 300, first.GetBounds().Top);
+            var connection = controller.AddConnection(first, second);
+            SelectOnly(controller, connection);
+            controller.SetConnectionText("label");
+            controller.SetConnectionTextPaint(new SKPaintSavable { Color = SKColors.Red, IsAntialias = true, TextSize = 16 });
+            controller.Deselect();
+
+            // The line runs 300 long between the two centres; the label's red pixels sit around its middle.
+            float middle = first.GetBounds().MidX + 150 - controller.GetDocument().Bounds.Left;
+            using (SKBitmap image = controller.GetPrintImage())
+            {
+                var red = Enumerable.Range(0, image.Width * image.Height).Select(i => (x: i % image.Width, colour: image.GetPixel(i % image.Width, i / image.Width)))
+                    .Where(p => p.colour.Red > 200 && p.colour.Green < 80 && p.colour.Blue < 80).Select(p => p.x).ToList();
+                Assert.NotEmpty(red);
+                Assert.InRange(red.Average(), middle - 10, middle + 10);
+            }
         }
 
         [Fact]

@@ -50,13 +50,18 @@ namespace LorreNor.Tests
         }
 
         [Fact]
-        public void Svg_HoldsTheMapsShapes()
+        public void Svg_HoldsTheMapsShapesOnABackgroundOverTheWholePicture()
         {
             var controller = MapOfThree();
+            controller.SetBackgroundColor(new SKColor(0x12, 0x34, 0x56));
+            SKRect bounds = controller.GetDocument().Bounds;
             string svg = File.ReadAllText(Export(controller, (d, f) => new SVGSaveFormat(d, f), "svg"));
 
             Assert.Contains("<svg", svg);
-            Assert.Contains($"width=\"{controller.GetDocument().Bounds.Width}\"", svg);
+            Assert.Contains($"width=\"{bounds.Width}\"", svg);
+            // The map does not start at the origin; the background is still one unmoved rectangle.
+            Assert.NotEqual(SKPoint.Empty, bounds.Location);
+            Assert.Contains($"<rect fill=\"#123456\" width=\"{bounds.Width}\" height=\"{bounds.Height}\"/>", svg);
             // Each bubble is filled and bordered along its shape.
             Assert.True(Regex.Matches(svg, "<path").Count >= 6);
             Assert.Contains("New Bubble", svg.Replace("</tspan>", "").Replace("\n", ""));

@@ -14,12 +14,13 @@ namespace LorreNor.Document.Actions {
         float _da;
 
         /// <summary>
-        /// Holds the collection as given, so undo affects whatever it contains at that time.
+        /// A copy of the collection as given, so undo moves the same bubbles after the selection
+        /// has changed.
         /// </summary>
         private IReadOnlyCollection<ISelectable> _selected;
 
         public BubbleTransformationAction(IReadOnlyCollection<ISelectable> selected, float dx, float dy, float dw, float dh, float da) {
-            _selected = selected;
+            _selected = new List<ISelectable>(selected);
 
             _dx = dx;
             _dy = dy;
