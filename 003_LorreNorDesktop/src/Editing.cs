@@ -7,8 +7,9 @@ namespace LorreNor.Desktop
 {
     /// <summary>
     /// Edits a bubble's text in place. A second click on the one selected bubble, without
-    /// dragging, opens an editor over a clone of its text; a click outside commits the text as
-    /// one step and closes the editor.
+    /// dragging, opens an editor over a clone of its text; a click outside, or the canvas losing
+    /// keyboard focus to a menu, the toolbar or another window, commits the text as one step and
+    /// closes the editor, so every other command finds the bubble's real text.
     /// </summary>
     class Editing
     {
@@ -40,6 +41,7 @@ namespace LorreNor.Desktop
             // Key handling runs on the canvas, before the main window's shortcuts see the keys.
             _canvas.KeyDown += OnKeyDown;
             _canvas.TextInput += OnTextInput;
+            _canvas.LostKeyboardFocus += (sender, e) => { if (IsEditorShown) CloseEditor(); };
         }
 
         public bool IsEditorShown => _editor != null;
