@@ -261,7 +261,9 @@ namespace LorreNor.Desktop
 
         private void RemoveDocumentTab(int n)
         {
-            // Save prompts refer to the selected document.
+            // Save prompts refer to the selected document, so tab n is selected first: its ×
+            // may be clicked while another tab is selected.
+            this.tabPage.SelectedIndex = n;
             if (GetCurrentDocumentController().RequiresSave())
             {
                 MessageBoxResult r = MessageBox.Show("Do you want to save changes to " + GetCurrentDocumentController().GetDocument().Name + "?", "Save Changes", MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
