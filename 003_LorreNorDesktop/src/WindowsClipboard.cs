@@ -55,9 +55,10 @@ namespace LorreNor.Desktop
             BinaryWriter writer = new BinaryWriter(stream);
 
             writer.Write(selection.Count(item => item is Bubble));
-            // Counts only connections with at least one selected end, matching the filter of the
-            // write loop below so the count and records agree.
-            writer.Write(selection.Count(item => item is Connection && (selection.Contains((item as Connection).Bubble1) || selection.Contains((item as Connection).Bubble2))));
+            // Counts only connections with both ends selected, since Paste can join a connection
+            // only to copied bubbles; the write loop below filters alike so the count and records
+            // agree.
+            writer.Write(selection.Count(item => item is Connection && (selection.Contains((item as Connection).Bubble1) && selection.Contains((item as Connection).Bubble2))));
 
             foreach (var item in selection.Where(item => item is Bubble))
             {
@@ -66,7 +67,7 @@ namespace LorreNor.Desktop
 
             foreach (var item in selection.Where(item => item is Connection))
             {
-                if (selection.Contains((item as Connection).Bubble1) || selection.Contains((item as Connection).Bubble2))
+                if (selection.Contains((item as Connection).Bubble1) && selection.Contains((item as Connection).Bubble2))
                 {
                     (item as Connection).SaveObject(writer);
                 }
