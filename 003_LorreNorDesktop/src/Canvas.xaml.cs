@@ -329,9 +329,9 @@ namespace LorreNor.Desktop {
         Scroll = new Point(-docBound.Left + (ActualWidth - docBound.Width) / 2, 
                             - docBound.Top + (ActualHeight - docBound.Height) / 2);
       } else {
-        // if overflow, then zoom and move to display document from left corner
+        // if overflow, then zoom and move to display document from its top-left corner
         Scale = (float) Math.Min(ActualWidth / docBound.Width, ActualHeight / docBound.Height);
-        Scroll = new Point(0, 0);
+        Scroll = new Point(-docBound.Left, -docBound.Top);
       }
     }
 
@@ -412,8 +412,10 @@ namespace LorreNor.Desktop {
 
     private void OnCanvasBackgroundClick(object sender, RoutedEventArgs e) {
       var colorPicker = Resources["backgroundColorPicker"] as ColorPicker;
-      // The colour before the change is kept, so on close a single change can be recorded from the
-      // old value to the new one.
+      // The picker starts from the map's colour, and that colour is kept, so on close a single
+      // change can be recorded from the old value to the new one.
+      var fill = DocumentController.GetDocument().Fill.Color;
+      colorPicker.SelectedColor = Color.FromRgb(fill.Red, fill.Green, fill.Blue);
       _backgroundColorPickerOriginal = colorPicker.SelectedColor.Value;
       colorPicker.IsOpen = true;
     }
@@ -466,6 +468,9 @@ namespace LorreNor.Desktop {
 
     private void OnConnectionColorClick(object sender, RoutedEventArgs e) {
       var colorPicker = Resources["connectionColorPicker"] as ColorPicker;
+      // As for the background: the picker starts from the selected connection's own colour.
+      var lineColor = (DocumentController.GetSelected().First() as Connection).LineColor;
+      colorPicker.SelectedColor = Color.FromRgb(lineColor.Red, lineColor.Green, lineColor.Blue);
       _connectionColorPickerOriginal = colorPicker.SelectedColor.Value;
       colorPicker.IsOpen = true;
 
