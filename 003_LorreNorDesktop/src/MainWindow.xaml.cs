@@ -353,6 +353,14 @@ namespace LorreNor.Desktop
         /// </summary>
         private void OnDocumentChange(object sender, EventArgs e)
         {
+            // A save completes on the thread pool, so a change raised there is handed to the
+            // window's thread, which alone may touch the controls.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => OnDocumentChange(sender, e)));
+                return;
+            }
+
             // Changes from documents in background tabs are ignored, as are events raised while
             // this method or startup is updating controls. Those events would otherwise feed the
             // displayed values back into the document.
