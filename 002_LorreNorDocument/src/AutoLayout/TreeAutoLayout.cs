@@ -19,7 +19,7 @@ namespace LorreNor.Document.AutoLayout
 
         protected override Dictionary<Bubble, SKPoint> PlaceTree(Node root)
         {
-            // Every row is as high as the tallest bubble of the tree.
+            // Every row is as high as the tallest bubble of the map.
             float rowHeight = _document.Bubbles.Max(b => b.GetBounds().Height) + VERTICAL_SPACING;
             var centres = new Dictionary<Bubble, SKPoint>();
             Place(root, 0, 0, rowHeight, centres);
