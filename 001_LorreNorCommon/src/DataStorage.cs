@@ -164,7 +164,10 @@ namespace LorreNor.Common
                 string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 string fileToUse = appData + @"/LorreNor/custom_dictionary.lex";
                 if (!System.IO.File.Exists(fileToUse))
+                {
+                    System.IO.Directory.CreateDirectory(appData + @"/LorreNor");
                     System.IO.File.Create(fileToUse).Close();
+                }
 
                 return fileToUse;
             }

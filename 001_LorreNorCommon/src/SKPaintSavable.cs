@@ -19,7 +19,7 @@ namespace LorreNor.Common
             float h = reader.ReadSingle();
             float s = reader.ReadSingle();
             float l = reader.ReadSingle();
-            Color = SKColor.FromHsl(h, s, l, 255);
+            Color = SKColor.FromHsl(h, s, l, reader.ReadByte());
             IsStroke = reader.ReadBoolean();
             bool useShader = reader.ReadBoolean();
             if (useShader)
@@ -51,8 +51,10 @@ namespace LorreNor.Common
             writer.Write(h);
             writer.Write(s);
             writer.Write(l);
+            writer.Write(Color.Alpha);
             writer.Write(IsStroke);
-            if (Shader == null)
+            // Skia's native shaders cannot be serialized, so only a serializable one is written.
+            if (Shader == null || !Shader.GetType().IsSerializable)
                 writer.Write(false);
             else
             {

@@ -12,7 +12,7 @@ namespace LorreNor.Common
 {
     public static class Server
     {
-        private const string UPDATE_SERVER = "http://updates.example/app/version.dat";
+        private const string UPDATE_SERVER = "https://updates.example/app/version.dat";
         public static Func<IWebProxy> PROXY_SERVER = () => WebRequest.DefaultWebProxy;
 
         public static async Task<string> GetRequestAsync(string uri)
@@ -54,13 +54,13 @@ namespace LorreNor.Common
             CancellationToken token,
             string saveTo)
         {
-            WebClient wc = new WebClient();
+            using WebClient wc = new WebClient();
             IWebProxy defaultProxy = PROXY_SERVER();
             defaultProxy.Credentials = CredentialCache.DefaultCredentials;
             wc.Proxy = defaultProxy;
             wc.DownloadProgressChanged += (sender, e) => { progress.Report(e.ProgressPercentage); };
             wc.DownloadFileCompleted += complete;
-            token.Register(wc.CancelAsync);
+            using CancellationTokenRegistration registration = token.Register(wc.CancelAsync);
             await wc.DownloadFileTaskAsync(new Uri(url), saveTo);
         }
     }
@@ -99,12 +99,12 @@ namespace LorreNor.Common
 
         public int CompareTo(JalbeTraVersion other)
         {
-            if (_major > other._major) return -1;
-            if (other._major > _major) return 1;
-            if (_minor > other._minor) return -1;
-            if (other._minor > _minor) return 1;
-            if (_revision > other._revision) return -1;
-            if (other._revision > _revision) return 1;
+            if (_major > other._major) return 1;
+            if (other._major > _major) return -1;
+            if (_minor > other._minor) return 1;
+            if (other._minor > _minor) return -1;
+            if (_revision > other._revision) return 1;
+            if (other._revision > _revision) return -1;
             return 0;
         }
     }

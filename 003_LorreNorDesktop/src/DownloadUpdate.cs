@@ -60,8 +60,7 @@ namespace LorreNor.Desktop
                 return;
             }
             var current = new JalbeTraVersion(Assembly.GetExecutingAssembly().GetName().Version.ToString(3), "");
-            // CompareTo is positive when the other version is the newer one.
-            callback(current.CompareTo(latest) > 0, false, latest);
+            callback(latest.CompareTo(current) > 0, false, latest);
         }
 
         private async Task Download(string url)

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Security;
 using LorreNor.Common;
@@ -13,7 +14,7 @@ namespace LorreNor.Tests
         {
             var paint = new SKPaintSavable
             {
-                Color = new SKColor(200, 40, 40),
+                Color = new SKColor(200, 40, 40, 128),
                 IsStroke = true,
                 StrokeWidth = 3.5f,
                 TextSize = 21,
@@ -28,10 +29,21 @@ namespace LorreNor.Tests
             // The colour goes through HSL, so each channel may move by one.
             Assert.InRange(read.Color.Red, 199, 201);
             Assert.InRange(read.Color.Green, 39, 41);
+            Assert.Equal(128, read.Color.Alpha);
             Assert.True(read.IsStroke);
             Assert.Equal(3.5f, read.StrokeWidth);
             Assert.Equal(21, read.TextSize);
             Assert.Equal(paint.Typeface.FamilyName, read.Typeface.FamilyName);
+            Assert.Equal(stream.Length, stream.Position);
+
+            // A paint with a shader, as a map's background image makes it, still saves whole.
+            paint.Shader = SKShader.CreateColor(SKColors.Blue);
+            stream = new MemoryStream();
+            paint.SaveObject(new BinaryWriter(stream));
+            stream.Position = 0;
+            read = new SKPaintSavable();
+            read.ReadObject(new BinaryReader(stream));
+            Assert.Equal(21, read.TextSize);
             Assert.Equal(stream.Length, stream.Position);
         }
 
@@ -43,7 +55,7 @@ namespace LorreNor.Tests
             Assert.Equal(0, v.CompareTo(new JalbeTraVersion("1.2.3", "")));
 
             int majorOrder = new JalbeTraVersion("2.0.0", "").CompareTo(new JalbeTraVersion("1.9.9", ""));
-            Assert.NotEqual(0, majorOrder);
+            Assert.True(majorOrder > 0, "a newer version compares greater");
             Assert.Equal(majorOrder, new JalbeTraVersion("1.3.0", "").CompareTo(new JalbeTraVersion("1.2.9", "")));
             Assert.Equal(majorOrder, new JalbeTraVersion("1.2.4", "").CompareTo(v));
             Assert.Equal(-majorOrder, v.CompareTo(new JalbeTraVersion("1.2.4", "")));
@@ -51,6 +63,23 @@ namespace LorreNor.Tests
             Assert.Throws<System.ArgumentException>(() => new JalbeTraVersion("1.2", ""));
             Assert.Throws<System.ArgumentException>(() => new JalbeTraVersion("1.2.x", ""));
             Assert.Throws<System.ArgumentException>(() => new JalbeTraVersion("123", ""));
+        }
+
+        [Fact]
+        public void SpellingDictionaryFile_IsCreatedOnAFreshProfile()
+        {
+            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string appData = TestSupport.NewTempDirectory();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+            try
+            {
+                Assert.Equal(appData, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
+                Assert.True(File.Exists(DataStorage.SpellingDictionaryFile));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            }
         }
 
         [Fact]
