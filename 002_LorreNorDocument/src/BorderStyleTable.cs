@@ -13,7 +13,7 @@ namespace LorreNor.Document
         /// </summary>
         public static SKBitmap GetIcon(this BorderStyle style, float thickness, int width, int height)
         {
-            SKPaint paint = new SKPaint()
+            using SKPaint paint = new SKPaint()
             {
                 Color = SKColors.Black,
                 IsAntialias = true,
@@ -26,7 +26,7 @@ namespace LorreNor.Document
 
             SKBitmap bitmap = new SKBitmap(width, height);
 
-            SKCanvas canvas = new SKCanvas(bitmap);
+            using SKCanvas canvas = new SKCanvas(bitmap);
             canvas.Clear(SKColors.Transparent);
 
             // With zero thickness the icon stays fully transparent.

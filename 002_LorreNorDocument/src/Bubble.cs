@@ -258,14 +258,15 @@ namespace LorreNor.Document
                 float yPos = (Shape.Bounds.Height - scaledHeight) / 2;
 
                 // Draw the image onto a new bitmap with the same dimensions as the shape
-                SKBitmap imageCut = new SKBitmap((int)Shape.Bounds.Width, (int)Shape.Bounds.Height, SKImageInfo.PlatformColorType, SKAlphaType.Premul);
-                SKCanvas maskCanvas = new SKCanvas(imageCut);
+                using SKBitmap imageCut = new SKBitmap((int)Shape.Bounds.Width, (int)Shape.Bounds.Height, SKImageInfo.PlatformColorType, SKAlphaType.Premul);
+                using SKCanvas maskCanvas = new SKCanvas(imageCut);
                 maskCanvas.Clear(SKColors.Transparent);
-                SKPath path = new SKPath(Shape.Path);
+                using SKPath path = new SKPath(Shape.Path);
+                using SKPaint imagePaint = new SKPaint() { IsAntialias = true };
                 path.Transform(SKMatrix.MakeTranslation(-Shape.Bounds.Left, -Shape.Bounds.Top));
                 // Clip the canvas to the actual bubble before drawing the image
                 maskCanvas.ClipPath(path, SKClipOperation.Intersect, false);
-                maskCanvas.DrawBitmap(Image, new SKRect(xPos, yPos, xPos + scaledWidth, yPos + scaledHeight), new SKPaint() { IsAntialias = true });
+                maskCanvas.DrawBitmap(Image, new SKRect(xPos, yPos, xPos + scaledWidth, yPos + scaledHeight), imagePaint);
 
 
                 // Draw the image onto the canvas at the bubble's bounds
@@ -338,9 +339,9 @@ namespace LorreNor.Document
             writer.Write(HasImage);
             if (HasImage)
             {
-                var pixels = SKImage.FromPixels(Image.PeekPixels());
+                using var pixels = SKImage.FromPixels(Image.PeekPixels());
                 // SkiaSharp's parameterless Encode produces PNG.
-                var PngEncoded = pixels.Encode();
+                using var PngEncoded = pixels.Encode();
                 writer.Write(PngEncoded.ToArray().Length);
                 writer.Write(PngEncoded.ToArray());
             }

@@ -109,19 +109,20 @@ namespace LorreNor.Document
                     arrowHead = arrow.CreateArrowHead(p1, p2, LineThickness, out p2);
                 }
             }
-            var finalPath = ConnectionStyle.CreatePath(p1, p2, LineThickness);
+            using var finalPath = ConnectionStyle.CreatePath(p1, p2, LineThickness);
 
             canvas.DrawPath(finalPath, _linePaint);
 
             if (hasArrow)
             {
                 canvas.DrawPath(arrowHead, _linePaint);
+                arrowHead.Dispose();
             }
 
             if (Text != null && Text.Length > 0)
             {
-                var path = ConnectionStyle.CreateLine(p1, p2);
-                SKPathMeasure pathMeasure = new SKPathMeasure(path, false, 1);
+                using var path = ConnectionStyle.CreateLine(p1, p2);
+                using SKPathMeasure pathMeasure = new SKPathMeasure(path, false, 1);
                 float pathLength = pathMeasure.Length;
                 float textWidth = TextPaint.MeasureText(Text);
                 // Centres the caption along the line: a 300 px path with 100 px of text starts the

@@ -395,7 +395,7 @@ namespace LorreNor.Document
             SKRect bounds = _document.Bounds;
 
             SKBitmap bitmap = new SKBitmap((int)bounds.Width, (int)bounds.Height);
-            SKCanvas canvas = new SKCanvas(bitmap);
+            using SKCanvas canvas = new SKCanvas(bitmap);
 
             canvas.Translate(-bounds.Left, -bounds.Top);
 

@@ -76,7 +76,8 @@ namespace LorreNor.Document
 
         public override int GetHashCode()
         {
-            return Width.GetHashCode() ^ Height.GetHashCode() ^ UseGuides.GetHashCode();
+            // Guides that are off are equal whatever their sizes, so they hash alike too.
+            return UseGuides ? Width.GetHashCode() ^ Height.GetHashCode() ^ UseGuides.GetHashCode() : UseGuides.GetHashCode();
         }
 
         public void Draw(SKCanvas canvas)

@@ -12,13 +12,14 @@ namespace LorreNor.Document
     {
         public static SKBitmap GetIcon(this FillStyle style, SKColor color, int width, int height)
         {
-            SKPaint p = new SKPaint() { IsAntialias = true };
+            using SKPaint p = new SKPaint() { IsAntialias = true };
             ApplyFill(style, color, new SKRect(0, 0, width, height), p);
+            using SKShader shader = p.Shader;
 
             // The caller receives the bitmap. The fill rectangle covers the whole bitmap, so
             // gradients span the icon.
             SKBitmap bitmap = new SKBitmap(width, height);
-            SKCanvas canvas = new SKCanvas(bitmap);
+            using SKCanvas canvas = new SKCanvas(bitmap);
             canvas.Clear(SKColors.Transparent);
             canvas.DrawRect(0, 0, width, height, p);
             return bitmap;

@@ -1,6 +1,6 @@
 namespace LorreNor.Document.Actions {
     /// <summary>
-    /// Runs its parts as one undo step; Unexecute goes in the same forward order, not reversed.
+    /// Runs its parts as one undo step; Unexecute goes in reverse order.
     /// </summary>
     class CompoundAction : IAction {
         IAction[] _actions;
@@ -16,8 +16,8 @@ namespace LorreNor.Document.Actions {
         }
 
         public void Unexecute() {
-            foreach (IAction action in _actions) {
-                action.Unexecute();
+            for (int i = _actions.Length - 1; i >= 0; i--) {
+                _actions[i].Unexecute();
             }
         }
     }

@@ -18,8 +18,8 @@ namespace LorreNor.Document.Saving
             // Get a bitmap for the document
             SKRect bounds = _document.Bounds;
             // Bounds are truncated to whole pixels for the bitmap size.
-            SKBitmap bitmap = new SKBitmap((int)bounds.Width, (int)bounds.Height);
-            SKCanvas canvas = new SKCanvas(bitmap);
+            using SKBitmap bitmap = new SKBitmap((int)bounds.Width, (int)bounds.Height);
+            using SKCanvas canvas = new SKCanvas(bitmap);
             
             // Draw the document without its guides
             DrawDocument(canvas, bounds);
@@ -40,8 +40,9 @@ namespace LorreNor.Document.Saving
             }
 
             // Save the image
-            SKData skData = SKImage.FromBitmap(bitmap).Encode(_format, 100);
-            Stream stream = File.Create(_file);
+            using SKImage skImage = SKImage.FromBitmap(bitmap);
+            using SKData skData = skImage.Encode(_format, 100);
+            using Stream stream = File.Create(_file);
             skData.SaveTo(stream);
             stream.Close();
         }
