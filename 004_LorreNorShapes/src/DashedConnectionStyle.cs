@@ -22,14 +22,13 @@ namespace LorreNor.Shapes
             var path = new SKPath();
 
             // Each step is 3 * thickness: a 2 * thickness dash then a thickness gap; e.g.
-            // thickness 2 gives dashes at 0, 6, 12. A thickness of 0 or less never advances the
-            // loop.
-            for(float i = 0; i<distance; i+=3f*thickness)
+            // thickness 2 gives dashes at 0, 6, 12. A thickness of 0 or less gives no dashes.
+            for(float i = 0; thickness > 0 && i<distance; i+=3f*thickness)
             {
                 var rect = new SKPath();
                 // The last dash may reach past 'distance' by up to 2 * thickness, because only its
                 // start is checked.
-                rect.AddRect(new SKRect(from.X + i, from.Y - thickness / 2f, from.X + i + (2f * thickness), from.Y + thickness));
+                rect.AddRect(new SKRect(from.X + i, from.Y - thickness / 2f, from.X + i + (2f * thickness), from.Y + thickness / 2f));
                 path.AddPath(rect, SKPathAddMode.Append);
             }
 

@@ -67,9 +67,9 @@ namespace LorreNor.Shapes
 
         public void FormatCharRange(int from, int length, SKPaintSavable paint)
         {
-            // The loop runs while from < length, so 'length' acts as an end index here, not a
-            // count.
-            while (from < length)
+            // 'length' is a count, as in RemoveCharRange.
+            int end = from + length;
+            while (from < end)
             {
                 FormatChar(from, paint);
                 from++;
@@ -282,6 +282,14 @@ namespace LorreNor.Shapes
                     // break line if limit was reached: remove last chars
                     if (current_x > lineDimensions.Right)
                     {
+                        // A first word that no lower line is wider for is broken here: the
+                        // overflowing character starts the next line.
+                        if (last_word_end == current_line && CalculateLineDimensions(path, line + 1, _largestTextSize).Width <= lineDimensions.Width)
+                        {
+                            line_end_x = line_pos_x[line_pos_x.Count - 1];
+                            line_pos_x.RemoveAt(line_pos_x.Count - 1);
+                            break;
+                        }
                         // When a line overflows, the positions of the last word are dropped and i
                         // moves back so that word starts the next line.
                         line_pos_x.RemoveRange(last_word_end - current_line, i - last_word_end + 1);

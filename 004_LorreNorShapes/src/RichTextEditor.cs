@@ -117,8 +117,7 @@ namespace LorreNor.Shapes
                 else
                     paint = _view._paints[pos];
                 _view.InsertText(CursorPosition, text, paint);
-                // The cursor moves one place even if more than one character was inserted.
-                CursorPosition++;
+                CursorPosition += text.Length;
             }
         }
 
@@ -134,8 +133,7 @@ namespace LorreNor.Shapes
 
         public void Delete()
         {
-            // The last laid-out character is never deleted by this method.
-            if (CursorPosition < _view._xs.Count - 1)
+            if (CursorPosition < _view._text.Count)
             {
                 _lastPaint = _view._paints[CursorPosition];
                 _view.RemoveChar(CursorPosition);
@@ -166,6 +164,8 @@ namespace LorreNor.Shapes
 
             // find nearest text character above current
             int pos = NormaliseCursorPosition();
+            if (pos < 0)
+                return;
             var ox = _view._xs[pos];
             // The target is one line height above the current baseline, using the largest font
             // size.
@@ -184,6 +184,8 @@ namespace LorreNor.Shapes
 
             // find nearest text character below current
             int pos = NormaliseCursorPosition();
+            if (pos < 0)
+                return;
             var ox = _view._xs[pos];
             var oy = _view._ys[pos] + _view._largestTextSize;
 
@@ -206,7 +208,7 @@ namespace LorreNor.Shapes
 
             // A point left of the second character on any row picks index 0; the modulo stops the
             // index going out of range when there are only one or two positions.
-            if(x > 0 && x < _view._xs[1 % (_view._xs.Count - 1)] && y > 0)
+            if(x > 0 && x < _view._xs[1 % Math.Max(1, _view._xs.Count - 1)] && y > 0)
             {
                 result = 0;
             }
@@ -333,7 +335,7 @@ namespace LorreNor.Shapes
 
             float height = _view._largestTextSize;
 
-            SKPaint paint = new SKPaint()
+            using SKPaint paint = new SKPaint()
             {
                 Color = SKColors.Black,
                 StrokeWidth = 1,

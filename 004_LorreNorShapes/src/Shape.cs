@@ -48,12 +48,12 @@ namespace LorreNor.Shapes
             {
                 if (_icon == null)
                 {
-                    var bitmap = new SkiaSharp.SKBitmap(20, 20, false);
-                    var canvas = new SkiaSharp.SKCanvas(bitmap);
+                    using var bitmap = new SkiaSharp.SKBitmap(20, 20, false);
+                    using var canvas = new SkiaSharp.SKCanvas(bitmap);
 
                     canvas.Clear(SkiaSharp.SKColors.Transparent);
 
-                    var copy = Clone() as Shape;
+                    using var copy = Clone() as Shape;
                     copy.SetBounds(1,1,18,18,0);
                     canvas.DrawPath(copy.Path, ICON_FILL);
                     canvas.DrawPath(copy.Path, ICON_STROKE);
@@ -122,7 +122,7 @@ namespace LorreNor.Shapes
 
         private void ProcessData(ref string data)
         {
-            if (data.Contains('\n') && data.Split('\n').Length > 2)
+            if (data.Contains('\n') && data.Split('\n').Length > 3)
             {
                 var parts = data.Split('\n');
                 // Trim also strips the \r left by CRLF line endings.

@@ -86,7 +86,7 @@ namespace LorreNor.Shapes
                         // 360 = 0.
                         if (!_scaled)
                             _currentShape.SetBounds(x, y, height - 2*x, width - 2*y, 35);
-                        SkiaSharp.SKPaint fill = new SkiaSharp.SKPaint();
+                        using SkiaSharp.SKPaint fill = new SkiaSharp.SKPaint();
                         fill.Style = SkiaSharp.SKPaintStyle.Stroke;
                         fill.Color = SkiaSharp.SKColors.Red;
                         fill.StrokeWidth = 4;
@@ -94,7 +94,7 @@ namespace LorreNor.Shapes
 
                         SkiaSharp.SKPoint point = new SkiaSharp.SKPoint(200, 200);
 
-                        SkiaSharp.SKPaint paint = new SkiaSharp.SKPaint();
+                        using SkiaSharp.SKPaint paint = new SkiaSharp.SKPaint();
                         paint.Color = SkiaSharp.SKColors.Black;
                         paint.TextSize = 18;
                         paint.IsAntialias = true;
@@ -112,11 +112,10 @@ namespace LorreNor.Shapes
 
             if (_polygonMode && _polygonPoints.Count > 0)
             {
-                var path = new GraphicsPath();
-                // Union drops duplicates, so a vertex clicked twice is drawn once. The cursor
-                // position is added as the trailing rubber-band segment.
-                path.AddLines(_polygonPoints.Union(new[] {_polygonMouseLocation}).ToArray());
-                var p = new Pen(Brushes.Green, 4);
+                using var path = new GraphicsPath();
+                // The cursor position is added as the trailing rubber-band segment.
+                path.AddLines(_polygonPoints.Concat(new[] {_polygonMouseLocation}).ToArray());
+                using var p = new Pen(Brushes.Green, 4);
                 e.Graphics.DrawPath(p, path);
             }
         }
@@ -264,6 +263,7 @@ namespace LorreNor.Shapes
             openFileDialog1.Title = "Open Image File";
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
+                _overlay?.Dispose();
                 _overlay = Image.FromFile(openFileDialog1.FileName);
                 previewPanel.Invalidate();                
             }
@@ -275,6 +275,7 @@ namespace LorreNor.Shapes
             name.Text = "";
             author.Text = "";
             category.Text = "";
+            _overlay?.Dispose();
             _overlay = null;
             _currentShape = null;
             _openFile = null;

@@ -82,10 +82,9 @@ namespace LorreNor.Shapes
 
         public Shape GetShape(string name)
         {
-            if(!_shapes.ContainsKey(name))
-                throw new KeyNotFoundException(EXCEPTION_SHAPE_NOT_FOUND);
             Shape shape;
-            _shapes.TryGetValue(name, out shape);
+            if(!_shapes.TryGetValue(name, out shape))
+                throw new KeyNotFoundException(EXCEPTION_SHAPE_NOT_FOUND);
             // A clone is returned so callers can transform it without changing the stored shape.
             return shape.Clone() as Shape;
         } 

@@ -115,6 +115,14 @@ namespace LorreNor.Tests
             text.Revalidate(Box(120, 20));
             Assert.True(text._xs.Count < text.TextLength);
             Assert.Single(text._ys.Distinct());
+
+            // A word wider than the shape is broken, and the text after it is still laid out.
+            text = new RichTextView();
+            text.AppendText("Supercalifragilistic is long", Paint(16));
+            text.TextAlignment = TextAlignment.CENTER;
+            text.Revalidate(Box(60, 400));
+            Assert.Equal(text.TextLength, text._xs.Count);
+            Assert.All(text._xs, x => Assert.InRange(x, 0, 60));
         }
 
         [Fact]
@@ -151,6 +159,10 @@ namespace LorreNor.Tests
             Assert.Same(black, text.Paints.First());
             Assert.Equal(0, text.Replace("", "x"));
             Assert.Equal(0, text.Replace("dog", "x"));
+
+            // A format range is a start and a count.
+            text.FormatCharRange(2, 3, red);
+            Assert.Equal(new[] { black, black, red, red, red, black }, text.Paints.Take(6));
         }
 
         [Fact]
@@ -187,6 +199,31 @@ namespace LorreNor.Tests
             Assert.Equal(view.TextLength, view._xs.Count);
             Assert.Contains(bitmap.Pixels, p => p.Alpha > 0);
         }
+
+        [Fact]
+        public void Editor_TypesDeletesAndMovesTheCursorOverShortText()
+        {
+            var view = new RichTextView { TextAlignment = TextAlignment.CENTER };
+            var editor = new RichTextEditor(view);
+            var canvas = new SKCanvas(new SKBitmap(200, 200));
+            var path = Box(200, 200);
+            editor.DrawText(canvas, path);
+            editor.CursorUp();
+            editor.CursorDown();
+
+            editor.TypeText("abc");
+            Assert.Equal(3, editor.CursorPosition);
+            editor.DrawText(canvas, path);
+            editor.CursorLeft();
+            editor.Delete();
+            Assert.Equal("ab", new string(view.Text.ToArray()));
+
+            editor.Backspace();
+            editor.DrawText(canvas, path);
+            editor.CursorUp();
+            editor.CursorDown();
+            Assert.Equal("a", new string(view.Text.ToArray()));
+        }
     }
 
     public class ConnectionStyleTests
@@ -205,6 +242,9 @@ namespace LorreNor.Tests
             // The gap after the first 8-long dash is empty.
             Assert.True(dashed.Contains(4, 0));
             Assert.False(dashed.Contains(10, 0));
+            Assert.Equal((-2, 2), (dashed.Bounds.Top, dashed.Bounds.Bottom));
+            var zeroThickness = System.Threading.Tasks.Task.Run(() => new DashedConnectionStyle().CreatePath(From, To, 0));
+            Assert.True(zeroThickness.Wait(TimeSpan.FromSeconds(10)), "a dashed line of no thickness never finished");
         }
 
         [Fact]
