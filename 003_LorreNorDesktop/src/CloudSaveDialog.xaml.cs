@@ -23,15 +23,13 @@ namespace LorreNor.Desktop {
       if (_isSaving) {
         // get name
         String name = filename.Text;
-        // The extension is added before the check, so an empty entry becomes ".opm" and passes the
-        // empty test.
-        if (!name.EndsWith(".opm")) name += ".opm";
         // check name
         if (string.IsNullOrEmpty(name) || name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0) {
           MessageBox.Show("File name entered contains invalid characters", "Error", MessageBoxButton.OK,
             MessageBoxImage.Hand);
           return;
         }
+        if (!name.EndsWith(".opm")) name += ".opm";
         _filename = name;
         DialogResult = true;
       } else {

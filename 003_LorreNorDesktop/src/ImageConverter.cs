@@ -11,7 +11,7 @@ namespace LorreNor.Desktop
     {
         public static ImageSource FromSKBitmap(SKBitmap original)
         {
-            var image = SKImage.FromBitmap(original);
+            using var image = SKImage.FromBitmap(original);
             return FromSKImage(image);
         }
         /// <summary>
@@ -22,7 +22,8 @@ namespace LorreNor.Desktop
         {
             var bi = new BitmapImage();
             var ms = new MemoryStream();
-            original.Encode(SKEncodedImageFormat.Png, 100).SaveTo(ms);
+            using var png = original.Encode(SKEncodedImageFormat.Png, 100);
+            png.SaveTo(ms);
             ms.Position = 0;
             bi.BeginInit();
             bi.StreamSource = ms;

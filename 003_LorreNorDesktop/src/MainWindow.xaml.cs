@@ -75,6 +75,7 @@ namespace LorreNor.Desktop
             {
                 OpenDocument((Document.Document doc, JalbeTraSaveFormat saver) =>
                 {
+                    saver.SaveComplete += OnSaveComplete;
                     DocumentManager.AddDocument(doc, saver);
 
                     // If the only tab is an empty document, delete it
@@ -690,6 +691,11 @@ namespace LorreNor.Desktop
                 // OnSaveComplete hides the progress bar once the save finishes.
                 GetCurrentDocumentController().SaveAs(dlg.FileName, OnSaveComplete);
             }
+            else
+            {
+                // Save shows the bar before it falls back to Save As, and no save follows.
+                HideProgressBar();
+            }
         }
 
         private void OnSaveComplete(object sender, EventArgs e)
@@ -758,14 +764,16 @@ namespace LorreNor.Desktop
             printDialog.UserPageRangeEnabled = false;
             if (printDialog.ShowDialog() == true)
             {
-                SKBitmap img = GetCurrentDocumentController().GetPrintImage();
+                using SKBitmap img = GetCurrentDocumentController().GetPrintImage();
 
                 // Convert SKBitmap to WPF Image
                 var bitmap = new BitmapImage();
                 MemoryStream stream = new MemoryStream();
                 // The Skia bitmap is encoded as PNG into memory so WPF can decode it as a
                 // BitmapImage.
-                SKImage.FromBitmap(img).Encode(SKEncodedImageFormat.Png, 100).SaveTo(stream);
+                using SKImage printImage = SKImage.FromBitmap(img);
+                using SKData png = printImage.Encode(SKEncodedImageFormat.Png, 100);
+                png.SaveTo(stream);
                 // The stream is rewound so the decoder reads it from the start.
                 stream.Position = 0;
                 bitmap.BeginInit();
@@ -815,9 +823,13 @@ namespace LorreNor.Desktop
                     {
                         DownloadUpdate d = new DownloadUpdate(latest.DownloadURL, latest.Version);
                         // The main window is closed before the download dialog is shown, so the
-                        // normal unsaved-work prompt runs first.
+                        // normal unsaved-work prompt runs first; if it keeps the window open, no
+                        // download starts.
+                        bool closed = false;
+                        Closed += (s, a) => closed = true;
                         this.Close();
-                        d.ShowDialog();
+                        if (closed)
+                            d.ShowDialog();
                     }
                 }
                 else
@@ -1027,7 +1039,8 @@ namespace LorreNor.Desktop
                 dlg.Filter = "Image File|*.jpg;*.jpeg;*.png;*.gif;*.bmp";
                 if (dlg.ShowDialog() == true)
                 {
-                    SKBitmap bitmap = SKBitmap.Decode(new SKManagedStream(File.OpenRead(dlg.FileName)));
+                    using SKManagedStream imageStream = new SKManagedStream(File.OpenRead(dlg.FileName), true);
+                    SKBitmap bitmap = SKBitmap.Decode(imageStream);
                     GetCurrentDocumentController().SetBubbleImage(bitmap);
                 }
             }

@@ -170,7 +170,7 @@ namespace LorreNor.Desktop
         }
 
         /// <summary>
-        /// Replaces the first occurrence of the mistake text in the paragraph string, reports it
+        /// Replaces the mistake's occurrence in the paragraph string, reports it
         /// through the callback, then advances whether or not a replacement was made.
         /// </summary>
         private void Change()
@@ -179,9 +179,13 @@ namespace LorreNor.Desktop
             {
                 string suggestion = this.suggestions.SelectedItem as string;
 
-                // IndexOf finds the first match, so a word repeated earlier in the paragraph is
-                // the one replaced and reported.
+                // The mistake is the occurrence of its text that follows as many occurrences as
+                // the editor holds before it, so the same letters earlier in the paragraph are
+                // passed over.
+                string before = new TextRange(this.text.Document.ContentStart, _currentMistake.Start).Text;
                 int index = _paragraph.IndexOf(_mistake);
+                for (int from = before.IndexOf(_mistake); from >= 0 && index >= 0; from = before.IndexOf(_mistake, from + 1))
+                    index = _paragraph.IndexOf(_mistake, index + 1);
 
                 if (index >= 0)
                 {

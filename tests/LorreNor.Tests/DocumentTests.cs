@@ -250,6 +250,19 @@ namespace LorreNor.Tests
         }
 
         [Fact]
+        public void SpellingCorrection_ReplacesTheReportedRangeOnlyAndUndoes()
+        {
+            var controller = NewController();
+            var bubble = FirstBubble(controller);
+            bubble.Text.AppendText(" Bubbel Bubbel", new SKPaintSavable());
+            // As the spell checker reports the second of two equal mistakes.
+            controller.ApplyBubbleSpellingCorrection(bubble, 18, 6, "Bubble");
+            Assert.Equal("New Bubble Bubbel Bubble", new string(bubble.Text.Text.ToArray()));
+            controller.Undo();
+            Assert.Equal("New Bubble Bubbel Bubbel", new string(bubble.Text.Text.ToArray()));
+        }
+
+        [Fact]
         public void UndoRedo_ANewEditDropsTheRedoStep()
         {
             var controller = NewController();
