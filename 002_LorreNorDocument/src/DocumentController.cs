@@ -52,7 +52,7 @@ namespace LorreNor.Document
                 _isPasswordProtected = _saveFormat is JalbeTraEncryptedSaveFormat_5;
                 _password = (_saveFormat as JalbeTraEncryptedSaveFormat_5)?.Password;
                 _document.Name = System.IO.Path.GetFileNameWithoutExtension(_file);
-                _lastSave = Environment.TickCount;
+                _lastSave = System.Diagnostics.Stopwatch.GetTimestamp();
             }
         }
 
@@ -488,8 +488,7 @@ namespace LorreNor.Document
         }
 
         /// <summary>
-        /// Compares tick counts from the last action and the last save. Environment.TickCount wraps
-        /// around after about 24.9 days of uptime, which can flip this comparison.
+        /// Compares the Stopwatch timestamps of the last action and the last save.
         /// </summary>
         public bool RequiresSave()
         {
@@ -503,7 +502,7 @@ namespace LorreNor.Document
         /// </summary>
         public void Save()
         {
-            this._lastSave = Environment.TickCount;
+            this._lastSave = System.Diagnostics.Stopwatch.GetTimestamp();
             this._saveFormat.SaveAsync();
             FireDocumentChange();
         }
@@ -515,7 +514,7 @@ namespace LorreNor.Document
         public void SaveAs(JalbeTraSaveFormat saveFormat)
         {
             this._saveFormat = saveFormat;
-            this._lastSave = Environment.TickCount;
+            this._lastSave = System.Diagnostics.Stopwatch.GetTimestamp();
             _saveFormat.SaveComplete += (sender, e) =>
             {
                 // A save cancelled before a file was chosen leaves the name as it was.
@@ -537,7 +536,7 @@ namespace LorreNor.Document
         /// </summary>
         public void SaveAs(string filename, EventHandler callback)
         {
-            this._lastSave = Environment.TickCount;
+            this._lastSave = System.Diagnostics.Stopwatch.GetTimestamp();
             this._file = filename;
             if (_isPasswordProtected)
             {

@@ -82,8 +82,8 @@ namespace LorreNor.Document.Actions {
         }
 
         /// <summary>
-        /// Milliseconds from Environment.TickCount, which wraps after about 24.9 days, so only
-        /// differences between nearby values are meaningful.
+        /// A Stopwatch timestamp, which only grows, so it orders edits and saves however long the
+        /// machine has been running.
         /// </summary>
         public long LastActionTime {
             get {
@@ -92,7 +92,7 @@ namespace LorreNor.Document.Actions {
         }
 
         private void UpdateLastAction() {
-            _lastAction = Environment.TickCount;
+            _lastAction = System.Diagnostics.Stopwatch.GetTimestamp();
         }
 
         /// <summary>
