@@ -77,8 +77,8 @@ namespace LorreNor.Common
                 if (_globalThemesDirectory != null)
                     return _globalThemesDirectory;
 
-                string appData = AppDomain.CurrentDomain.BaseDirectory;
-                string directoryToUse = appData + @"/Themes";
+                string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                string directoryToUse = baseDirectory + @"/Themes";
                 if (!System.IO.Directory.Exists(directoryToUse))
                     System.IO.Directory.CreateDirectory(directoryToUse);
 
@@ -98,8 +98,8 @@ namespace LorreNor.Common
                 if (_globalShapesDirectory != null)
                     return _globalShapesDirectory;
 
-                string appData = AppDomain.CurrentDomain.BaseDirectory;
-                string directoryToUse = appData + @"/Shapes";
+                string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                string directoryToUse = baseDirectory + @"/Shapes";
                 if (!System.IO.Directory.Exists(directoryToUse))
                     System.IO.Directory.CreateDirectory(directoryToUse);
 

@@ -21,9 +21,7 @@ namespace LorreNor.Common
             request.Proxy = PROXY_SERVER();
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 
-            var getResponse = await request.GetResponseAsync();
-
-            using (var response = (HttpWebResponse)getResponse)
+            using (var response = (HttpWebResponse)await request.GetResponseAsync())
             {
                 using (var stream = response.GetResponseStream())
                 {
