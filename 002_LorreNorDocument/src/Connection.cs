@@ -283,17 +283,17 @@ namespace LorreNor.Document
             {
                 if (center.Y < firstPoint.Y)
                 {
-                    // tangent of angle of triangle - is angle between 45 and 90 or 0 and 45?
-                    double tangent = Math.Atan((double)((firstPoint.Y - center.Y) / (firstPoint.X - center.X)));
+                    // angle of the triangle - is it between 45 and 90 or 0 and 45?
+                    double angle = Math.Atan((firstPoint.Y - center.Y) / (firstPoint.X - center.X));
                     double hypotenuse = Math.Sqrt(Math.Pow(firstPoint.Y - center.Y, 2) + Math.Pow(firstPoint.X - center.X, 2));
 
-                    if (tangent * 180 / Math.PI > 45)
+                    if (angle * 180 / Math.PI > 45)
                     {
-                        double offSetHyptenuse = bounds.Height / 2f / Math.Sin(tangent);
-                        double boundsHypotenuse = hypotenuse - offSetHyptenuse - 20; // minus 20 to create some space between the arrow and the bubble bounds
+                        double offsetHypotenuse = bounds.Height / 2f / Math.Sin(angle);
+                        double boundsHypotenuse = hypotenuse - offsetHypotenuse - 20; // minus 20 to create some space between the arrow and the bubble bounds
 
-                        double xOffset = Math.Cos(tangent) * boundsHypotenuse;
-                        double yOffset = Math.Sin(tangent) * boundsHypotenuse;
+                        double xOffset = Math.Cos(angle) * boundsHypotenuse;
+                        double yOffset = Math.Sin(angle) * boundsHypotenuse;
 
 
                         double xPoint = firstPoint.X - xOffset;
@@ -304,11 +304,11 @@ namespace LorreNor.Document
                     }
                     else
                     {
-                        double offSetHyptenuse = bounds.Width / 2f / Math.Cos(tangent);
-                        double boundsHypotenuse = hypotenuse - offSetHyptenuse - 20;
+                        double offsetHypotenuse = bounds.Width / 2f / Math.Cos(angle);
+                        double boundsHypotenuse = hypotenuse - offsetHypotenuse - 20;
 
-                        double xOffset = Math.Cos(tangent) * boundsHypotenuse;
-                        double yOffset = Math.Sin(tangent) * boundsHypotenuse;
+                        double xOffset = Math.Cos(angle) * boundsHypotenuse;
+                        double yOffset = Math.Sin(angle) * boundsHypotenuse;
 
 
                         double xPoint = firstPoint.X - xOffset;
@@ -320,17 +320,17 @@ namespace LorreNor.Document
                 // second point is below and to the left of the first point
                 else
                 {
-                    // tangent of angle of triangle - is angle between 45 and 90 or 0 and 45?
-                    double tangent = Math.Atan((double)((center.Y - firstPoint.Y) / (firstPoint.X - center.X)));
+                    // angle of the triangle - is it between 45 and 90 or 0 and 45?
+                    double angle = Math.Atan((center.Y - firstPoint.Y) / (firstPoint.X - center.X));
                     double hypotenuse = Math.Sqrt(Math.Pow(center.Y - firstPoint.Y, 2) + Math.Pow(firstPoint.X - center.X, 2));
 
-                    if (tangent * 180 / Math.PI > 45)
+                    if (angle * 180 / Math.PI > 45)
                     {
-                        double offSetHyptenuse = bounds.Height / 2f / Math.Sin(tangent);
-                        double boundsHypotenuse = hypotenuse - offSetHyptenuse - 20; // minus 20 to create some space between the arrow and the bubble bounds
+                        double offsetHypotenuse = bounds.Height / 2f / Math.Sin(angle);
+                        double boundsHypotenuse = hypotenuse - offsetHypotenuse - 20; // minus 20 to create some space between the arrow and the bubble bounds
 
-                        double xOffset = Math.Cos(tangent) * boundsHypotenuse;
-                        double yOffset = Math.Sin(tangent) * boundsHypotenuse;
+                        double xOffset = Math.Cos(angle) * boundsHypotenuse;
+                        double yOffset = Math.Sin(angle) * boundsHypotenuse;
 
 
                         double xPoint = firstPoint.X - xOffset;
@@ -341,11 +341,11 @@ namespace LorreNor.Document
                     }
                     else
                     {
-                        double offSetHyptenuse = bounds.Width / 2f / Math.Cos(tangent);
-                        double boundsHypotenuse = hypotenuse - offSetHyptenuse - 20;
+                        double offsetHypotenuse = bounds.Width / 2f / Math.Cos(angle);
+                        double boundsHypotenuse = hypotenuse - offsetHypotenuse - 20;
 
-                        double xOffset = Math.Cos(tangent) * boundsHypotenuse;
-                        double yOffset = Math.Sin(tangent) * boundsHypotenuse;
+                        double xOffset = Math.Cos(angle) * boundsHypotenuse;
+                        double yOffset = Math.Sin(angle) * boundsHypotenuse;
 
 
                         double xPoint = firstPoint.X - xOffset;
@@ -358,17 +358,17 @@ namespace LorreNor.Document
             // second point is above and to the right of the first point
             else if (center.Y < firstPoint.Y)
             {
-                // tangent of angle of triangle - is angle between 45 and 90 or 0 and 45?
-                double tangent = Math.Atan((double)((firstPoint.Y - center.Y) / (center.X - firstPoint.X)));
+                // angle of the triangle - is it between 45 and 90 or 0 and 45?
+                double angle = Math.Atan((firstPoint.Y - center.Y) / (center.X - firstPoint.X));
                 double hypotenuse = Math.Sqrt(Math.Pow(firstPoint.Y - center.Y, 2) + Math.Pow(center.X - firstPoint.X, 2));
 
-                if (tangent * 180 / Math.PI > 45)
+                if (angle * 180 / Math.PI > 45)
                 {
-                    double offSetHyptenuse = bounds.Height / 2f / Math.Sin(tangent);
-                    double boundsHypotenuse = hypotenuse - offSetHyptenuse - 20; // minus 20 to create some space between the arrow and the bubble bounds
+                    double offsetHypotenuse = bounds.Height / 2f / Math.Sin(angle);
+                    double boundsHypotenuse = hypotenuse - offsetHypotenuse - 20; // minus 20 to create some space between the arrow and the bubble bounds
 
-                    double xOffset = Math.Cos(tangent) * boundsHypotenuse;
-                    double yOffset = Math.Sin(tangent) * boundsHypotenuse;
+                    double xOffset = Math.Cos(angle) * boundsHypotenuse;
+                    double yOffset = Math.Sin(angle) * boundsHypotenuse;
 
 
                     double xPoint = firstPoint.X + xOffset;
@@ -378,11 +378,11 @@ namespace LorreNor.Document
                 }
                 else
                 {
-                    double offSetHyptenuse = bounds.Width / 2f / Math.Cos(tangent);
-                    double boundsHypotenuse = hypotenuse - offSetHyptenuse - 20;
+                    double offsetHypotenuse = bounds.Width / 2f / Math.Cos(angle);
+                    double boundsHypotenuse = hypotenuse - offsetHypotenuse - 20;
 
-                    double xOffset = Math.Cos(tangent) * boundsHypotenuse;
-                    double yOffset = Math.Sin(tangent) * boundsHypotenuse;
+                    double xOffset = Math.Cos(angle) * boundsHypotenuse;
+                    double yOffset = Math.Sin(angle) * boundsHypotenuse;
 
 
                     double xPoint = firstPoint.X + xOffset;
@@ -394,17 +394,17 @@ namespace LorreNor.Document
             // second point is below and to the right of the first point
             else
             {
-                // tangent of angle of triangle - is angle between 45 and 90 or 0 and 45?
-                double tangent = Math.Atan((double)((center.Y - firstPoint.Y) / (center.X - firstPoint.X)));
+                // angle of the triangle - is it between 45 and 90 or 0 and 45?
+                double angle = Math.Atan((center.Y - firstPoint.Y) / (center.X - firstPoint.X));
                 double hypotenuse = Math.Sqrt(Math.Pow(center.Y - firstPoint.Y, 2) + Math.Pow(center.X - firstPoint.X, 2));
 
-                if (tangent * 180 / Math.PI > 45)
+                if (angle * 180 / Math.PI > 45)
                 {
-                    double offSetHyptenuse = bounds.Height / 2f / Math.Sin(tangent);
-                    double boundsHypotenuse = hypotenuse - offSetHyptenuse - 20; // minus 20 to create some space between the arrow and the bubble bounds
+                    double offsetHypotenuse = bounds.Height / 2f / Math.Sin(angle);
+                    double boundsHypotenuse = hypotenuse - offsetHypotenuse - 20; // minus 20 to create some space between the arrow and the bubble bounds
 
-                    double xOffset = Math.Cos(tangent) * boundsHypotenuse;
-                    double yOffset = Math.Sin(tangent) * boundsHypotenuse;
+                    double xOffset = Math.Cos(angle) * boundsHypotenuse;
+                    double yOffset = Math.Sin(angle) * boundsHypotenuse;
 
 
                     double xPoint = firstPoint.X + xOffset;
@@ -414,11 +414,11 @@ namespace LorreNor.Document
                 }
                 else
                 {
-                    double offSetHyptenuse = bounds.Width / 2f / Math.Cos(tangent);
-                    double boundsHypotenuse = hypotenuse - offSetHyptenuse - 20;
+                    double offsetHypotenuse = bounds.Width / 2f / Math.Cos(angle);
+                    double boundsHypotenuse = hypotenuse - offsetHypotenuse - 20;
 
-                    double xOffset = Math.Cos(tangent) * boundsHypotenuse;
-                    double yOffset = Math.Sin(tangent) * boundsHypotenuse;
+                    double xOffset = Math.Cos(angle) * boundsHypotenuse;
+                    double yOffset = Math.Sin(angle) * boundsHypotenuse;
 
 
                     double xPoint = firstPoint.X + xOffset;

@@ -165,8 +165,8 @@ namespace LorreNor.Document
             {
                 // The selection is copied, so later selection changes do not alter what this
                 // action undoes.
-                IAction a = new BubbleTransformationAction(new List<ISelectable>(GetSelected()), dx, dy, dw, dh, da);
-                _actionManager.RunAction(a);
+                IAction action = new BubbleTransformationAction(new List<ISelectable>(GetSelected()), dx, dy, dw, dh, da);
+                _actionManager.RunAction(action);
                 FireDocumentChange();
             }
         }
@@ -370,8 +370,8 @@ namespace LorreNor.Document
                     // The query is escaped so regex characters in it are matched literally. The
                     // count is taken before the replace.
                     matchingSegments += Regex.Matches(connection.Text.ToLower(), Regex.Escape(query.ToLower())).Count;
-                    string s = connection.Text.ReplaceCaseInsensitiveFind(query, replace);
-                    actions.Add(new SetConnectionTextAction(connection, s));
+                    string newText = connection.Text.ReplaceCaseInsensitiveFind(query, replace);
+                    actions.Add(new SetConnectionTextAction(connection, newText));
                 }
             }
             IAction compoundAction = new CompoundAction(actions.ToArray());
@@ -416,7 +416,7 @@ namespace LorreNor.Document
             return _document.Connections.Concat<ISelectable>(_document.Bubbles);
         }
 
-        public IReadOnlyCollection<ISelectable> GetSelected() => _selectedItems as IReadOnlyCollection<ISelectable>;
+        public IReadOnlyCollection<ISelectable> GetSelected() => _selectedItems;
 
         public bool HasBeenSaved()
         {
@@ -731,8 +731,8 @@ namespace LorreNor.Document
         {
             if (IsSingleConnectionSelected())
             {
-                Connection s = GetSelected().First() as Connection;
-                IAction action = new SetConnectionStyleAction(s, style, s.LineColor, s.LineThickness);
+                Connection selected = GetSelected().First() as Connection;
+                IAction action = new SetConnectionStyleAction(selected, style, selected.LineColor, selected.LineThickness);
                 _actionManager.RunAction(action);
                 FireDocumentChange();
             }
@@ -749,7 +749,7 @@ namespace LorreNor.Document
                 Connection connection = GetSelected().First() as Connection;
                 if (connection.ConnectionStyle is IArrowConnection)
                 {
-                    IArrowConnection style = ((connection.ConnectionStyle as ICloneable).Clone() as IArrowConnection);
+                    IArrowConnection style = connection.ConnectionStyle.Clone() as IArrowConnection;
 
                     style.HasArrow = hasArrow;
                     IAction action = new SetConnectionStyleAction(connection, style, connection.LineColor, connection.LineThickness);
@@ -763,8 +763,8 @@ namespace LorreNor.Document
         {
             if (IsSingleConnectionSelected())
             {
-                Connection s = GetSelected().First() as Connection;
-                IAction action = new SetConnectionStyleAction(s, s.ConnectionStyle, s.LineColor, thickness);
+                Connection selected = GetSelected().First() as Connection;
+                IAction action = new SetConnectionStyleAction(selected, selected.ConnectionStyle, selected.LineColor, thickness);
                 _actionManager.RunAction(action);
                 FireDocumentChange();
             }
