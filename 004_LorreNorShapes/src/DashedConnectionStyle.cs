@@ -17,7 +17,7 @@ namespace LorreNor.Shapes
             // Dashes are laid out along a horizontal axis starting at 'from' and rotated
             // afterwards, like the straight style.
             var distance = (float)Math.Sqrt(Math.Pow(from.X - to.X, 2) + Math.Pow(from.Y - to.Y, 2));
-            var offset = (float)Math.Atan2(to.Y - from.Y, to.X - from.X);
+            var angle = (float)Math.Atan2(to.Y - from.Y, to.X - from.X);
 
             var path = new SKPath();
 
@@ -34,7 +34,7 @@ namespace LorreNor.Shapes
 
             path.Close();
             // Rotation goes last so every dash turns about the same 'from' point.
-            path.Transform(SKMatrix.MakeRotation(offset, from.X, from.Y));
+            path.Transform(SKMatrix.MakeRotation(angle, from.X, from.Y));
             return path;
         }
 

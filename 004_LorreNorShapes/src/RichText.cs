@@ -338,9 +338,9 @@ namespace LorreNor.Shapes
         protected SKRect CalculateLineDimensions(SKPath path, int lineNumber, float lineHeight)
         {
             // bottom: must be visible
-            float lvalue = lineHeight + ((lineHeight + _lineSpacing) * lineNumber) + path.TightBounds.Top;
+            float bottom = lineHeight + ((lineHeight + _lineSpacing) * lineNumber) + path.TightBounds.Top;
             // top: must be visible
-            float rvalue = lvalue - lineHeight;
+            float top = bottom - lineHeight;
 
             float leftInd = 0f;
             // parse line
@@ -351,7 +351,7 @@ namespace LorreNor.Shapes
             for (i = path.TightBounds.Left; i < path.TightBounds.Right; i += 5)
             {
                 // Check for path inclusion
-                if (path.Contains(i, lvalue) && path.Contains(i, rvalue))
+                if (path.Contains(i, bottom) && path.Contains(i, top))
                 {
                     if (!begin)
                     {
@@ -372,7 +372,7 @@ namespace LorreNor.Shapes
                 // An empty rect means no part of this line fits inside the shape.
                 return new SKRect();
             }
-            return new SKRect(leftInd, rvalue, i, lvalue);
+            return new SKRect(leftInd, top, i, bottom);
         }
 
         /// <summary>
@@ -410,9 +410,9 @@ namespace LorreNor.Shapes
             {
                 paint.SaveObject(writer, version);
             }
-            foreach(var indice in paintIndices)
+            foreach(var index in paintIndices)
             {
-                writer.Write(indice);
+                writer.Write(index);
             }
 
             // formatting
@@ -444,12 +444,10 @@ namespace LorreNor.Shapes
             TextAlignment = (TextAlignment) reader.ReadInt32();
 
             // now construct text object
-            var c = 0;
             foreach(var i in paintIndices)
             {
                 _paintSet.Add(paints[i]);
                 _paints.Add(paints[i]);
-                c++;
             }
 
             _text.AddRange(text.ToArray());

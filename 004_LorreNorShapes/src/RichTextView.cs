@@ -23,12 +23,12 @@ namespace LorreNor.Shapes
                 return;
             }
 
-            var ol = _xs[0];
-            var ot = _ys[0];
-            var op = _paints[0];
-            
             // X and Y are put in swapped here, but both are set again before every draw.
-            var opoint = new SKPoint(ot, ol);
+            var runY = _xs[0];
+            var runX = _ys[0];
+            var runPaint = _paints[0];
+            
+            var runStart = new SKPoint(runX, runY);
 
             // concatenate same lines to an own string
             var sb = new System.Text.StringBuilder();
@@ -37,17 +37,17 @@ namespace LorreNor.Shapes
             {
                 // A run ends when the baseline or the paint changes, so each DrawText call uses
                 // one line and one format.
-                if (ol != _ys[i] || op != _paints[i])
+                if (runY != _ys[i] || runPaint != _paints[i])
                 {
-                    opoint.X = ot;
-                    opoint.Y = ol;
+                    runStart.X = runX;
+                    runStart.Y = runY;
                     // new line
-                    canvas.DrawText(sb.ToString(), opoint, op);
+                    canvas.DrawText(sb.ToString(), runStart, runPaint);
                     sb.Clear();
 
-                    ol = _ys[i];
-                    ot = _xs[i];
-                    op = _paints[i];
+                    runY = _ys[i];
+                    runX = _xs[i];
+                    runPaint = _paints[i];
                 }
 
                 // A newline keeps its position but is not drawn.
@@ -58,9 +58,9 @@ namespace LorreNor.Shapes
             // render remaining characters
             if (sb.Length > 0)
             {
-                opoint.X = ot;
-                opoint.Y = ol;
-                canvas.DrawText(sb.ToString(), opoint, op);
+                runStart.X = runX;
+                runStart.Y = runY;
+                canvas.DrawText(sb.ToString(), runStart, runPaint);
             }
         }
 

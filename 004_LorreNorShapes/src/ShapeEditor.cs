@@ -69,44 +69,35 @@ namespace LorreNor.Shapes
 
             if (_currentShape != null)
             {
-                // height holds the panel width and width the panel height; both are used in that
-                // order as the bitmap's width and height.
-                var height = previewPanel.Width;
-                var width = previewPanel.Height;
-                using (var preview = new Bitmap(height, width, PixelFormat.Format32bppPArgb))
+                var width = previewPanel.Width;
+                var height = previewPanel.Height;
+                using (var preview = new Bitmap(width, height, PixelFormat.Format32bppPArgb))
                 {
-                    var bitmapData = preview.LockBits(new Rectangle(0, 0, height, width), ImageLockMode.WriteOnly, preview.PixelFormat);
+                    var bitmapData = preview.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, preview.PixelFormat);
                     // The surface draws straight into the locked bitmap memory, so the row stride
                     // is the width times 4 bytes for 32bpp.
-                    using (var surface = SkiaSharp.SKSurface.Create(height, width, SkiaSharp.SKImageInfo.PlatformColorType, SkiaSharp.SKAlphaType.Premul, bitmapData.Scan0, height * 4))
+                    using (var surface = SkiaSharp.SKSurface.Create(width, height, SkiaSharp.SKImageInfo.PlatformColorType, SkiaSharp.SKAlphaType.Premul, bitmapData.Scan0, width * 4))
                     {
                         var canvas = surface.Canvas;
                         // SetBounds works from the last stored box, so repeat paints do not
                         // compound: the first call rotates by 35, later ones by (35 - 35 + 360) %
                         // 360 = 0.
                         if (!_scaled)
-                            _currentShape.SetBounds(x, y, height - 2*x, width - 2*y, 35);
-                        using SkiaSharp.SKPaint fill = new SkiaSharp.SKPaint();
-                        fill.Style = SkiaSharp.SKPaintStyle.Stroke;
-                        fill.Color = SkiaSharp.SKColors.Red;
-                        fill.StrokeWidth = 4;
-                        fill.IsAntialias = true;
-
-                        SkiaSharp.SKPoint point = new SkiaSharp.SKPoint(200, 200);
-
-                        using SkiaSharp.SKPaint paint = new SkiaSharp.SKPaint();
-                        paint.Color = SkiaSharp.SKColors.Black;
-                        paint.TextSize = 18;
-                        paint.IsAntialias = true;
+                            _currentShape.SetBounds(x, y, width - 2*x, height - 2*y, 35);
+                        using SkiaSharp.SKPaint outline = new SkiaSharp.SKPaint();
+                        outline.Style = SkiaSharp.SKPaintStyle.Stroke;
+                        outline.Color = SkiaSharp.SKColors.Red;
+                        outline.StrokeWidth = 4;
+                        outline.IsAntialias = true;
 
                         // The editor lays its sample text out inside the fitted path on every draw.
-                        canvas.DrawPath(_currentShape.Path, fill);
+                        canvas.DrawPath(_currentShape.Path, outline);
                         editor.DrawText(canvas, _currentShape.Path);
                     }
                     // The surface is disposed before the bits are unlocked, and DrawImage runs
                     // only after unlocking.
                     preview.UnlockBits(bitmapData);
-                    e.Graphics.DrawImage(preview, new Rectangle(0,0, height,width));
+                    e.Graphics.DrawImage(preview, new Rectangle(0,0, width,height));
                 }
             }
 
@@ -156,12 +147,12 @@ namespace LorreNor.Shapes
                 var data = File.ReadAllText(_openFile);
                 // Everything after the three header lines (name, author, category) goes back into
                 // the path text box.
-                var separator = string.Join("\n", data.Split(new[] {'\n'}).Skip(3).ToArray());
+                var pathData = string.Join("\n", data.Split(new[] {'\n'}).Skip(3).ToArray());
                 _currentShape = new Shape(ref data);
                 name.Text = _currentShape.Name;
                 author.Text = _currentShape.Author;
                 category.Text = _currentShape.Category;
-                shapeData.Text = separator;
+                shapeData.Text = pathData;
                 UpdatePreviewShape();
             }
         }

@@ -17,13 +17,13 @@ namespace LorreNor.Shapes
             // Builds a horizontal bar of the full length first, then rotates it about 'from' to
             // the real angle.
             var distance = (float)Math.Sqrt(Math.Pow(from.X - to.X, 2) + Math.Pow(from.Y - to.Y, 2));
-            var offset = (float)Math.Atan2(to.Y - from.Y, to.X - from.X);
+            var angle = (float)Math.Atan2(to.Y - from.Y, to.X - from.X);
 
             var path = new SKPath();
             // The bar is centred on the line: thickness/2 above and below from.Y.
             path.AddRect(new SKRect(from.X, from.Y - thickness / 2f, from.X + distance, from.Y + thickness / 2f));
             // Atan2 returns radians, so the rotation uses the radian form of MakeRotation.
-            path.Transform(SKMatrix.MakeRotation(offset, from.X, from.Y));
+            path.Transform(SKMatrix.MakeRotation(angle, from.X, from.Y));
             return path;
         }
 

@@ -18,8 +18,6 @@ namespace LorreNor.Shapes
 
             var path = new SKPath();
 
-            var tox = to.X;
-            var fromy = from.Y;
 
             // Half-width of the trunk at its base; the shape tapers to a point at 'to'.
             float distance = thickness * 2;
@@ -29,17 +27,17 @@ namespace LorreNor.Shapes
             path.LineTo(from.X + distance, from.Y);
             // The control point (to.X, from.Y) makes the branch leave horizontally and bend toward
             // 'to'.
-            path.QuadTo(tox, fromy, to.X, to.Y);
+            path.QuadTo(to.X, from.Y, to.X, to.Y);
 
             // The direction of the returning control point depends on the quadrant, so the outline
             // does not cross the outgoing edge.
             if((to.X < from.X && to.Y < from.Y) || (to.X > from.X && to.Y > from.Y))
             {
-                path.QuadTo(tox + distance, fromy - distance, from.X, from.Y - distance);
+                path.QuadTo(to.X + distance, from.Y - distance, from.X, from.Y - distance);
             }
             else
             {
-                path.QuadTo(tox - distance, fromy - distance, from.X, from.Y - distance);
+                path.QuadTo(to.X - distance, from.Y - distance, from.X, from.Y - distance);
             }
             
             
@@ -56,10 +54,8 @@ namespace LorreNor.Shapes
             var path = new SKPath();
             path.MoveTo(from);
 
-            var tox = to.X;
-            var fromy = from.Y;
             // Same curve as the first edge of CreatePath, so text follows the trunk.
-            path.QuadTo(tox, fromy, to.X, to.Y);
+            path.QuadTo(to.X, from.Y, to.X, to.Y);
 
             return path;
         }
