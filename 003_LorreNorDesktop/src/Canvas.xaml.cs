@@ -266,17 +266,17 @@ namespace LorreNor.Desktop {
           // opens the multi-select menu.
           var selected = DocumentController.GetSelected();
           if (selected.Count > 1) {
-            var parent = FindResource("multiSelectContextMenu") as ContextMenu;
-            parent.Placement = PlacementMode.MousePoint;
-            parent.IsOpen = true;
+            var menu = FindResource("multiSelectContextMenu") as ContextMenu;
+            menu.Placement = PlacementMode.MousePoint;
+            menu.IsOpen = true;
           } else if (selected.First() is Bubble) {
-            var parent = FindResource("bubbleContextMenu") as ContextMenu;
-            parent.Placement = PlacementMode.MousePoint;
-            parent.IsOpen = true;
+            var menu = FindResource("bubbleContextMenu") as ContextMenu;
+            menu.Placement = PlacementMode.MousePoint;
+            menu.IsOpen = true;
           } else if (selected.First() is Connection) {
-            var parent = FindResource("connectionContextMenu") as ContextMenu;
-            parent.Placement = PlacementMode.MousePoint;
-            parent.IsOpen = true;
+            var menu = FindResource("connectionContextMenu") as ContextMenu;
+            menu.Placement = PlacementMode.MousePoint;
+            menu.IsOpen = true;
           }
 
           // Only the first hit is used, even when selectables overlap.
@@ -396,14 +396,14 @@ namespace LorreNor.Desktop {
 
     private void OnNewBubbleClicked(object sender, RoutedEventArgs e) {
       // create new bubble
-      Bubble nb = DocumentController.AddBubble();
-      PositionBubbleToMouse(nb);
+      Bubble newBubble = DocumentController.AddBubble();
+      PositionBubbleToMouse(newBubble);
     }
 
     private void OnAddBubbleClicked(object sender, RoutedEventArgs e) {
       // add new sibling to currently selected bubbles
-      Bubble nb = DocumentController.AddBubble(true);
-      PositionBubbleToMouse(nb);
+      Bubble newBubble = DocumentController.AddBubble(true);
+      PositionBubbleToMouse(newBubble);
     }
 
     private void OnPasteClicked(object sender, RoutedEventArgs e) {

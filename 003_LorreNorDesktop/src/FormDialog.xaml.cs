@@ -55,17 +55,16 @@ namespace LorreNor.Desktop
                     lbl.Content = _template.FieldNames.ElementAt(i);
                     sp.Children.Add(lbl);
 
-                    var teb = new TextBox();
+                    var textBox = new TextBox();
                     // Initial text is applied only when a value exists at this index; a non-string
                     // value gives a null Text.
                     if (_template.FieldValues.Count > i)
                     {
-                        var text = _template.FieldValues[i] as string;
-                        teb.Text = text;
+                        textBox.Text = _template.FieldValues[i] as string;
                     }
-                    teb.Padding = new Thickness(3);
-                    _fields[i] = teb;
-                    sp.Children.Add(teb);
+                    textBox.Padding = new Thickness(3);
+                    _fields[i] = textBox;
+                    sp.Children.Add(textBox);
                 }
                 else
                 if (_template.FieldTypes.ElementAt(i) == FormDialogTemplate.TYPE_PASSWORD)
@@ -75,20 +74,20 @@ namespace LorreNor.Desktop
                     sp.Children.Add(lbl);
 
                     // Password boxes are never pre-filled from FieldValues.
-                    var teb = new PasswordBox();
-                    teb.Padding = new Thickness(3);
-                    _fields[i] = teb;
-                    sp.Children.Add(teb);
+                    var passwordBox = new PasswordBox();
+                    passwordBox.Padding = new Thickness(3);
+                    _fields[i] = passwordBox;
+                    sp.Children.Add(passwordBox);
                 }
                 else
                 if (_template.FieldTypes.ElementAt(i) == FormDialogTemplate.TYPE_LABEL)
                 {
-                    var tlb = new TextBlock();
-                    tlb.TextWrapping = TextWrapping.Wrap;
-                    tlb.Text = _template.FieldNames.ElementAt(i);
-                    tlb.Padding = new Thickness(3);
-                    _fields[i] = tlb;
-                    sp.Children.Add(tlb);
+                    var textBlock = new TextBlock();
+                    textBlock.TextWrapping = TextWrapping.Wrap;
+                    textBlock.Text = _template.FieldNames.ElementAt(i);
+                    textBlock.Padding = new Thickness(3);
+                    _fields[i] = textBlock;
+                    sp.Children.Add(textBlock);
                 }
                 else
                 if (_template.FieldTypes.ElementAt(i) == FormDialogTemplate.TYPE_CHECKBOX)
@@ -99,8 +98,7 @@ namespace LorreNor.Desktop
                     if (_template.FieldValues.Count > i)
                     {
                         // A checkbox's initial value must be a boxed bool, or this cast throws.
-                        var value = (bool)_template.FieldValues[i];
-                        cb.IsChecked = value;
+                        cb.IsChecked = (bool)_template.FieldValues[i];
                     }
                     _fields[i] = cb;
                     sp.Children.Add(cb);
@@ -140,8 +138,8 @@ namespace LorreNor.Desktop
                 else
                 if (field is CheckBox)
                 {
-                    var tb = field as CheckBox;
-                    _template.FieldValues.Add(tb.IsChecked);
+                    var cb = field as CheckBox;
+                    _template.FieldValues.Add(cb.IsChecked);
                 }
             }
             // Setting DialogResult closes the modal dialog and makes ShowDialog return true.

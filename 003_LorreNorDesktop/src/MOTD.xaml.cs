@@ -19,7 +19,7 @@ namespace LorreNor.Desktop
         public MOTD()
         {
             InitializeComponent();
-            // The page of the message whose number GetLastestMOTD reads, on the same server.
+            // The page of the message whose number GetLatestMOTD reads, on the same server.
             webBrowser.Navigate("http://updates.example/app5/motd/windows.html");
         }
         private void OnWebBrowserLoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
@@ -56,11 +56,11 @@ namespace LorreNor.Desktop
         /// </summary>
         static public async Task<bool> IgnoreMOTD()
         {
-            latest = await GetLastestMOTD();
+            latest = await GetLatestMOTD();
             return (LorreNor.Desktop.Properties.Settings.Default.MOTD >= latest); 
         }
         
-        static async Task<int> GetLastestMOTD()
+        static async Task<int> GetLatestMOTD()
         {
             var str = await Server.GetRequestAsync("http://updates.example/app5/motd/windows.dat");
             try

@@ -106,10 +106,10 @@ namespace LorreNor.Desktop
 
             this._menus = new MenuTables();
             MenuTables.PopulateSubmenu(this._menus.PageGuides, this.pageGuidesMenu, OnPageGuideClick);
-            MenuTables.PopulateCombobox(this._menus.ZoomOptions, this.zoomComboBox, OnZoomMenuItemSelect);
-            MenuTables.PopulateCombobox(this._menus.BubbleFillStyles, this.bubbleFillStyleComboBox, OnZoomMenuItemSelect);
-            MenuTables.PopulateCombobox(this._menus.BubbleBorderStyles, this.bubbleBorderStyleComboBox, OnZoomMenuItemSelect);
-            MenuTables.PopulateCombobox(this._menus.BubbleBorderThickness, this.bubbleBorderThicknessComboBox, OnZoomMenuItemSelect);
+            MenuTables.PopulateCombobox(this._menus.ZoomOptions, this.zoomComboBox, OnComboBoxItemSelect);
+            MenuTables.PopulateCombobox(this._menus.BubbleFillStyles, this.bubbleFillStyleComboBox, OnComboBoxItemSelect);
+            MenuTables.PopulateCombobox(this._menus.BubbleBorderStyles, this.bubbleBorderStyleComboBox, OnComboBoxItemSelect);
+            MenuTables.PopulateCombobox(this._menus.BubbleBorderThickness, this.bubbleBorderThicknessComboBox, OnComboBoxItemSelect);
             InvalidateThemesMenu();
 
             // Activation is awaited before anything else at startup. It may hide the window, show
@@ -908,7 +908,7 @@ namespace LorreNor.Desktop
             GetCurrentDocumentController().SetPageGuides(guide);
         }
 
-        private void OnZoomMenuItemSelect(object sender, RoutedEventArgs e)
+        private void OnComboBoxItemSelect(object sender, RoutedEventArgs e)
         {
             // Handled by the combobox itself.
         }
@@ -1165,19 +1165,19 @@ namespace LorreNor.Desktop
             dialogTemplate.FieldTypes.Add(FormDialog.FormDialogTemplate.TYPE_TEXT);
             dialogTemplate.Title = "Create Theme";
 
-            FormDialog pwDialog = new FormDialog(dialogTemplate);
-            pwDialog.ShowDialog();
-            if (pwDialog.DialogResult == true)
+            FormDialog nameDialog = new FormDialog(dialogTemplate);
+            nameDialog.ShowDialog();
+            if (nameDialog.DialogResult == true)
             {
                 String name = dialogTemplate.FieldValues[1] as String;
                 // Null and empty names are refused.
                 if (name != null && name.Length > 0)
                 {
-                    Theme nTheme = Theme.FromDocument(name, GetCurrentDocumentController());
+                    Theme theme = Theme.FromDocument(name, GetCurrentDocumentController());
                     // A new GUID file name means two themes with the same display name never
                     // overwrite each other.
                     string filename = DataStorage.UserThemesDirectory + "/" + Guid.NewGuid() + ".theme";
-                    nTheme.Save(filename);
+                    theme.Save(filename);
                     // The menu is rebuilt so the new theme can be applied right away.
                     this.InvalidateThemesMenu();
 
